@@ -1,0 +1,11 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
+{
+    /// <summary>
+    /// Operator is kept as raw text from the source row.
+    /// </summary>
+    public class SourceDbGroupStatistics
+    {
+        public int GroupStatisticsId { get; set; }
+        public string Operator { get; set; }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Shared.Storage.DocumentDb;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
+{
+    /// <summary>
+    /// Stores migrated tag-source instances in the document database, one document per
+    /// TagSourceInstanceId.
+    /// </summary>
+    public class TagSourceInstanceDatabase
+    {
+        public TagSourceInstanceDatabase(DocumentDatabase documentDatabase)
+        {
+            _documentDatabase = documentDatabase;
+            // Registration must happen before any save; the unique index on TagSourceInstanceId
+            // makes a second instance with the same id a conflict rather than a second row.
+            documentDatabase.Configure(
+                DocumentConfiguration
+                    .Create<TagSourceInstanceDocument>()
+                    .WithUniqueIndex(d => d.TagSourceInstanceId, d => d.ToString())
+                    .WithIndex(d => d.Timestamp, d => d.ToLower())
+                    .WithIndex(d => d.UpdatedUtcTime)
+                    .ConfigureMetadata(
+                        (d, metadata) => new TagSourceInstanceDocument(
+                            d.TagSourceInstanceId,
+                            d.ServiceProviderId,
+                            d.Name,
+                            d.StartingTags,
+                            d.IsApprovedTagSource,
+                            d.Settings,
+                            metadata.UpdatedUtcTime,
+                            d.Timestamp)));
+        }
+
+        public async Task<TagSourceInstanceDocument> SaveAsync(TagSourceInstanceDocument tagSourceInstance, CancellationToken cancellationToken)
+        {
+            var document = await _documentDatabase.CreateAsync(tagSourceInstance, cancellationToken).ConfigureAwait(false);
+            return document;
+        }
+
+        private readonly DocumentDatabase _documentDatabase;
+    }
+}

@@ -1,0 +1,39 @@
+namespace ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting
+{
+    public class ConsoleEntry
+    {
+        private ConsoleEntry()
+        {
+        }
+
+        public class Error : ConsoleEntry
+        {
+            public string Message { get; }
+
+            public Error(string message)
+            {
+                Message = message;
+            }
+        }
+
+        public class Info : ConsoleEntry
+        {
+            public string Message { get; }
+
+            public Info(string message)
+            {
+                Message = message;
+            }
+        }
+
+        public class Progress : ConsoleEntry
+        {
+            public int Value { get; }
+
+            public Progress(int value)
+            {
+                Value = value;
+            }
+        }
+    }
+}
