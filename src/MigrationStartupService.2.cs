@@ -1,6 +1,5 @@
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.DynamicSettingsModels;
-using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
@@ -13,8 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Finkit.ManicTime.Shared.StringKeys;
-using Finkit.ManicTime.Shared.FluentExceptions;
 
 partial class MigrationStartupService : IStartupService
 {
@@ -22,7 +19,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (MeasureTime("MigrateDefaultDisplayFromDate"))
         {
-            int? sourceDefaultDisplayFromDate = blr.GetSettingValue(DefaultDisplayFromDateSetting.Key, cancellationToken);
+            int? sourceDefaultDisplayFromDate = sourceDatabaseReader.GetSettingValue(DefaultDisplayFromDateSetting.Key, cancellationToken);
             // A missing or zero source value leaves the target setting as it was.
             if (sourceDefaultDisplayFromDate.HasValue == false || sourceDefaultDisplayFromDate.Value == 0)
             {
@@ -36,7 +33,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (MeasureTime("MigrateServerSettings"))
         {
-            Tuple<int?, SettingsServerDto[]> serverSettings = blr.GetServerSettings(blq, migrationInfo, cancellationToken);
+            Tuple<int?, SettingsServerDto[]> serverSettings = sourceDatabaseReader.GetServerSettings(blq, migrationInfo, cancellationToken);
             int? sourceDefaultDisplayFromDate = serverSettings.Item1;
             SettingsServerDto[] sourceServerSettings = serverSettings.Item2;
             // No server entries means nothing is uploaded and the target settings stay unchanged.
@@ -63,7 +60,7 @@ partial class MigrationStartupService : IStartupService
             if (StringUtilities.CompareIgnoringCase(timelineRootPath, ChangeLogSchemas.Document.RootPath))
             {
                 var docFolderKeys = new[] { DocumentFolderKeys.WebSites.KeyHash, DocumentFolderKeys.Files.KeyHash };
-                var folders = blr
+                var folders = sourceDatabaseReader
                     .GetFolders(docFolderKeys, cancellationToken)
                     .ToDictionary(folder => folder.SourceId);
 
@@ -94,7 +91,7 @@ partial class MigrationStartupService : IStartupService
             if (StringUtilities.CompareIgnoringCase(timelineRootPath, ChangeLogSchemas.ComputerUsage.RootPath))
             {
                 var computerUsageGroupKeys = new[] { ComputerUsageKeys.Active.KeyHash, ComputerUsageKeys.Away.KeyHash, ComputerUsageKeys.SessionLocked.KeyHash, ComputerUsageKeys.PowerOff.KeyHash };
-                var groups = blr
+                var groups = sourceDatabaseReader
                     .GetGroups(computerUsageGroupKeys, cancellationToken)
                     .ToDictionary(group => group.SourceId);
 
@@ -115,7 +112,7 @@ partial class MigrationStartupService : IStartupService
                 // An empty id list skips the folder query, leaving folders empty.
                 if (useGroupIds.Any())
                 {
-                    folders.AddRange(blr
+                    folders.AddRange(sourceDatabaseReader
                         .GetFolders(useGroupIds, cancellationToken)
                         .ToDictionary(folder => folder.SourceId));
                 }
@@ -139,7 +136,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (MeasureTime("ReadFoldersForTargetTimeline"))
         {
-            SourceFolder[] sourceFolders = blr.GetFolders(sourceId, cancellationToken).ToArray();
+            SourceFolder[] sourceFolders = sourceDatabaseReader.GetFolders(sourceId, cancellationToken).ToArray();
             int[] useFolderIds = sourceFolders.Select(x => x.SourceId).Distinct().Where(x => mapAppIdDictionary.ContainsKey(x)).ToArray();
             // None of the folders has a mapped target id, so no changes are produced.
             if (useFolderIds.Any() == false)

@@ -36,7 +36,7 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (ConsoleEntry.BeginSection(StringTable.Get(20353), null))
 		{
-			var databaseSettings = sourceDatabaseReader.ReadDatabaseSettings(cancellationToken);
+			var databaseSettings = sourceDatabaseReader.GetDatabaseSettings(cancellationToken);
 			// With no settings read, the section ends after a warning and client settings are not
 			// saved either.
 			if (databaseSettings == null)

@@ -97,13 +97,13 @@ internal partial class MigrationStartupService : IStartupService
         {
             using (ScopeFactory.BeginScope("GetNext", null))
             {
-                Tuple<int, int> res = await Context.Owner.MigrateTimelineItems(
-                   Context.Transaction
+                Tuple<int, int> res = await Context.Owner.MigrateChangeLog(
+                   LastChangeId
                  , PendingChanges
-                 , LastChangeId
-                 , SqlChangeLog.ClientId
                  , Convert.ToInt32(SqlChangeLog.BatchSize)
                  , false
+                 , Context.Transaction
+                 , SqlChangeLog.ChangeLog.Name
                  , Context.CancellationToken
                  ).ConfigureAwait(false);
                 // Item1 becomes the starting change id for the next step; not updating it would

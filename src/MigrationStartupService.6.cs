@@ -8,6 +8,7 @@ using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -48,7 +49,7 @@ internal partial class MigrationStartupService : IStartupService
             // The step's progress share is scaled by startIndex/endIndex. For example, with a
             // scale of 300, startIndex 2 and endIndex 6, the share is 300*2/6 = 100. Integer
             // division truncates the result, and an endIndex of zero would throw.
-            changeContext.ProgressReporter = progressReport.StartStep(startIndex, StateCodes.GetScale(3) * startIndex / endIndex);
+            changeContext.ProgressReporter = progressReport.GetReporter(startIndex, StateCodes.GetScale(3) * startIndex / endIndex);
 
             var sqlChangeLog = await targetCoreDatabase.GetChangeLogAsync(transaction, timeline.Id, cancellationToken).ConfigureAwait(false);
 
@@ -57,7 +58,7 @@ internal partial class MigrationStartupService : IStartupService
             var activityIdMap = new Dictionary<int, int>();
             var groupIdMap = new Dictionary<int, int>();
             var nameMap = new Dictionary<int, string>();
-            changeContext.PendingChanges = new List<Change>();
+            changeContext.PendingChanges = new ConcurrentQueue<Change>();
             // Key lookups in this index ignore case.
             var keyIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             var nameIndex = new Dictionary<string, int>();
@@ -95,7 +96,7 @@ internal partial class MigrationStartupService : IStartupService
                 // Activity rows are read in batches of StateCodes.GetCode(17). Each batch's
                 // changes are queued, and then a background copy starts so the next batch can be
                 // read while the previous one is written.
-                foreach (var activityBatch in EnumerableHelper.Batch(sourceDatabaseReader.ReadActivities(sourceTimeline.Id, cancellationToken), StateCodes.GetCode(17)))
+                foreach (var activityBatch in EnumerableHelper.Batch(sourceDatabaseReader.GetActivities(sourceTimeline.Id, cancellationToken), StateCodes.GetCode(17)))
                 {
                     // The lock scope is held only between batches and is released while a batch is
                     // being built. It is reopened after each copy starts, and the finally block
@@ -161,13 +162,13 @@ internal partial class MigrationStartupService : IStartupService
 
             using (ScopeFactory.Begin(StringTable.Get(19597), null))
             {
-                var saveResult = await SaveChangesAsync(
-                    transaction,
-                    changeContext.PendingChanges,
+                var saveResult = await MigrateChangeLog(
                     changeContext.LastChangeId,
-                    changeContext.SqlChangeLog.Id,
-                    changeContext.SqlChangeLog.ChangeLog.Name,
+                    changeContext.PendingChanges,
+                    Convert.ToInt32(changeContext.SqlChangeLog.BatchSize),
                     true,
+                    transaction,
+                    changeContext.SqlChangeLog.ChangeLog.Name,
                     cancellationToken).ConfigureAwait(false);
 
                 // LastChangeId moves forward to the id returned by the final save. It is still
@@ -175,7 +176,7 @@ internal partial class MigrationStartupService : IStartupService
                 changeContext.LastChangeId = saveResult.Item1;
             }
 
-            changeContext.ProgressReporter.Report(startIndex);
+            changeContext.ProgressReporter(startIndex);
 
             // The change log's sequences and position are updated only when some change supplied a
             // sequence. Otherwise the stored change log is returned unchanged.

@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 using Shared.Storage.Databases;
 using Shared.Storage.Timelines.ChangeLogs;
 
-internal partial class MigrationStartupService : Oblatix.ManicTime.Shared.StartupServices.IStartupService
+internal partial class MigrationStartupService : Finkit.ManicTime.Shared.StartupServices.IStartupService
 {
 	public async Task<Tuple<int, int>> MigrateChangeLog(int initialOffset, ConcurrentQueue<Change> changeLog, int batchSize, bool isDraining, IDatabaseTransaction transaction, string targetKey, CancellationToken cancel)
 	{

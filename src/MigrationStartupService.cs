@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.DeviceInformation;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DeviceInformation;
+using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
@@ -63,10 +63,10 @@ internal partial class MigrationStartupService : IStartupService
         this.migrationContext = migrationContext;
         this.targetCoreDatabase = targetCoreDatabase;
         this.deviceInfoReader = deviceInfoReader;
-        // The source connection string comes from a snapshot of the global app settings taken at
-        // construction, so a later change to "ConnectionString" does not reach this database
+        // The target connection string comes from a snapshot of the global app settings taken at
+        // construction, so a later change to "DatabaseConnection" does not reach this database
         // object.
-        sqlDatabase = SqlDatabaseFactory.Create(sqlDatabaseProvider, ConnectionOptions.Create(GlobalAppSettingsSnapshotExtensions.Get<string>(SnapshotAccessor.GetSnapshot(appSettings), "ConnectionString"), SourceConfiguration.GetDatabaseEncryptionKey(migrateConfiguration), null));
+        sqlDatabase = SqlDatabaseFactory.Create(sqlDatabaseProvider, ConnectionOptions.Create(GlobalAppSettingsSnapshotExtensions.Get<string>(SnapshotAccessor.GetSnapshot(appSettings), "DatabaseConnection"), migrateConfiguration.DatabasePassword, null));
         timelineService = targetTimelineDatabase;
         changeLogEntityKeyIndexDatabase = targetChangeLogEntityKeyIndexDatabase;
         globalAppSettings = appSettings;
@@ -76,9 +76,9 @@ internal partial class MigrationStartupService : IStartupService
         this.settingsDatabase = settingsDatabase;
         this.tagSourceInstanceDatabase = tagSourceInstanceDatabase;
         this.tagCombinationListDatabase = tagCombinationListDatabase;
-        // The reader is built with the same encryption key as the SQL database above; both must
-        // open the same old database, so a change to how the key is chosen has to apply to both.
-        sourceDatabaseReader = SourceReaderFactory.Create(SourceDescriptorProvider.GetDescriptor(migrateConfiguration), SourceConfiguration.GetDatabaseEncryptionKey(migrateConfiguration));
+        // The reader is built with the same password as the SQL database above, so a change to
+        // how the password is chosen has to apply to both.
+        sourceDatabaseReader = new SourceDatabaseReader(migrateConfiguration.SourceDatabasePath, migrateConfiguration.DatabasePassword);
     }
 
     /// <summary>

@@ -83,7 +83,7 @@ class Program
     {
         try
         {
-            return await new ApplicationController().Run(args, cancellationToken).ConfigureAwait(false);
+            return await ApplicationController.Run(args, cancellationToken).ConfigureAwait(false);
         }
         catch (Exception x)
         {

@@ -1,9 +1,11 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Common.Helpers;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Common.Helpers;
+using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.CommandLineParsing;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Infrastructure;
 
 namespace ManicTime.Client.Win.Migrator
 {
@@ -19,8 +21,21 @@ namespace ManicTime.Client.Win.Migrator
 			_startupServiceRegistry = startupServiceRegistry;
 		}
 		/// <summary>
-		/// Returns 0 only when the help action is given and every registered service starts
-		/// successfully; any other action logs it and returns 1 without starting anything.
+		/// Builds the container from the program's and the shared library's modules and runs the
+		/// controller that it resolves for the parsed command line.
+		/// </summary>
+		public static Task<int> Run(string[] args, CancellationToken cancellationToken)
+		{
+			var serviceLocator = new ApplicationConfigurator()
+				.WithAssembly(typeof(ApplicationController).Assembly)
+				.WithAssembly(typeof(StartupServiceController).Assembly)
+				.WithInstance(CommandLineParserResult.Parse(args))
+				.Configure();
+			return serviceLocator.Resolve<ApplicationController>().RunAsync(cancellationToken);
+		}
+		/// <summary>
+		/// Returns 0 only when the help or migrate action is given and every registered service
+		/// starts successfully; any other action logs it and returns 1 without starting anything.
 		/// </summary>
 		public async Task<int> RunAsync(CancellationToken cancellationToken)
 		{
@@ -29,6 +44,10 @@ namespace ManicTime.Client.Win.Migrator
 				// Help runs with every registered startup service disabled, so the start below has
 				// nothing to run.
 				_startupServiceRegistry.DisableAll();
+			}
+			else if (StringExtensions.IsEqual(_commandLineParserResult.Action, Constants.Migrate))
+			{
+				_startupServiceRegistry.AddMigrateCommandStartupServices();
 			}
 			else
 			{

@@ -1,7 +1,7 @@
 using Autofac;
 using Autofac.Core;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
@@ -35,7 +35,8 @@ namespace ManicTime.Client.Win.Migrator
             builder.RegisterType<SettingsDatabase>();
             builder.RegisterType<TagSourceInstanceDatabase>();
             builder.RegisterType<LastActiveTagDatabase>();
-            builder.RegisterType<ProgressReport>().As<IProgressReporter>();
+            builder.RegisterType<ProgressReport>().SingleInstance();
+            builder.RegisterType<TempFileHandler>();
             // Anything that asks for MigrationContext receives a ProtectedSettingsCipher.
             builder.RegisterType<ProtectedSettingsCipher>().As<MigrationContext>();
             builder.RegisterType<TagCombinationListDatabase>();

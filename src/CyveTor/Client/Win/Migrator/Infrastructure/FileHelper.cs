@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Threading;
 
-namespace CyveTor.Client.Win.Migrator.Infrastructure
+namespace ManicTime.Client.Win.Migrator.Infrastructure
 {
     public static class FileHelper
     {

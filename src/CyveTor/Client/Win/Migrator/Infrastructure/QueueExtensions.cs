@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
-namespace CyveTor.Client.Win.Migrator.Infrastructure
+namespace ManicTime.Client.Win.Migrator.Infrastructure
 {
     public static class QueueExtensions
     {

@@ -6,6 +6,8 @@ using Autofac;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.StartupServices;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Infrastructure;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage.Sqlite;
 
@@ -63,7 +65,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
             var configuration = new MigrateConfiguration(sourcePath, sourcePassword);
 
-            MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migrating database..."));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Information("Migrating database..."));
 
             var containerBuilder = new ContainerBuilder();
 
@@ -74,14 +76,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
             using (OperationScope.Begin("cross domain", null))
             {
-                Action<long> destinationPathReport = progressReport.CreateReporter(new FileInfo(sourcePath).Length, 2);
+                Action<long> destinationPathReport = progressReport.GetReporter(new FileInfo(sourcePath).Length, 2);
 
                 if (!Directory.Exists(appSettingsSnapshot.DataDirectory))
                 {
                     Directory.CreateDirectory(appSettingsSnapshot.DataDirectory);
                 }
 
-                await DatabaseMigrator.MigrateAsync(sourcePath, destPath, true, destinationPathReport, cancellationToken).ConfigureAwait(false);
+                await FileHelper.CopyAsync(sourcePath, destPath, true, destinationPathReport, cancellationToken).ConfigureAwait(false);
             }
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -106,27 +108,27 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
         private void ValidateSource(MigrateConfiguration configuration, CancellationToken cancellationToken)
         {
-            SourceDatabase.Open(configuration.SourceDatabasePath, configuration.DatabasePassword).Verify(cancellationToken);
+            new SourceDatabaseReader(configuration.SourceDatabasePath, configuration.DatabasePassword).AssertPassword(cancellationToken);
         }
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            if (MigrationState.IsCompleted)
+            if (MigrationResult.Completed)
             {
                 var appSettingsSnapshot = appSettings.GetSnapshot();
 
-                MigratorConsoleWriter.Write(new ConsoleEntry.Info("Finishing migration..."));
+                MigratorConsoleWriter.Write(new ConsoleEntry.Information("Finishing migration..."));
                 File.Copy(destCorePath, sourceCorePath);
 
                 var isDefaultDatabase = string.IsNullOrEmpty((string)appSettingsSnapshot.Get("DatabaseConnectionSknsdkfnsdfsdf"));
 
                 if (isDefaultDatabase)
                 {
-                    MigratorConsoleWriter.Write(new ConsoleEntry.Info("Removing old database..."));
+                    MigratorConsoleWriter.Write(new ConsoleEntry.Information("Removing old database..."));
                     File.Delete(sourcePath);
                 }
 
-                MigratorConsoleWriter.Write(new ConsoleEntry.Info("Your database successfully upgraded to ManicTime 3.9, click  OK to close the window"));
+                MigratorConsoleWriter.Write(new ConsoleEntry.Information("Your database successfully upgraded to ManicTime 3.9, click  OK to close the window"));
             }
 
             progressReport.ReportCompleted();

@@ -28,5 +28,15 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 		{
 			this.PrimarySourceServerId = primarySourceServerId;
 		}
+
+		public bool TryGetTimelineKey(int serverId, out string timelineKey)
+		{
+			return this.SourceServerIdToTargetServerIdMap.TryGetValue(serverId, out timelineKey);
+		}
+
+		public IEnumerable<ViewTimeline> GetViewTimelines()
+		{
+			return this.SourceTimelineIdToTargetTimelineMap.Values;
+		}
 	}
 }

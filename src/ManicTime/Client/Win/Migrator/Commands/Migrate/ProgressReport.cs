@@ -42,7 +42,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 			if (progress != _lastPerc)
 			{
 				_lastPerc = progress;
-				ConsoleWrite.Progress(progress);
+				MigratorConsoleWriter.Write(new ConsoleEntry.Progress(progress));
 			}
 		}
 

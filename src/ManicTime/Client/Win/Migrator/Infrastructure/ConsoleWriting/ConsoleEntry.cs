@@ -1,3 +1,5 @@
+using System;
+
 namespace ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting
 {
     public class ConsoleEntry
@@ -14,16 +16,20 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting
             {
                 Message = message;
             }
+
+            public override string ToString() => Message;
         }
 
-        public class Info : ConsoleEntry
+        public class Information : ConsoleEntry
         {
             public string Message { get; }
 
-            public Info(string message)
+            public Information(string message)
             {
                 Message = message;
             }
+
+            public override string ToString() => Message;
         }
 
         public class Progress : ConsoleEntry
@@ -33,6 +39,40 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting
             public Progress(int value)
             {
                 Value = value;
+            }
+        }
+
+        /// <summary>
+        /// Writes the start of a section; the section holds nothing to close, so disposing it
+        /// writes nothing.
+        /// </summary>
+        public static IDisposable Info(string message, string detail = null)
+        {
+            MigratorConsoleWriter.Write(new Information(detail == null ? message : $"{message}: {detail}"));
+            return Section.Instance;
+        }
+
+        public static IDisposable BeginSection(string message, string detail)
+        {
+            return Info(message, detail);
+        }
+
+        public static void Warning(string message)
+        {
+            MigratorConsoleWriter.Write(new Error(message));
+        }
+
+        public static void Finish(bool success)
+        {
+            MigratorConsoleWriter.Write(new Information(success ? "Migration completed." : "Migration did not complete."));
+        }
+
+        private sealed class Section : IDisposable
+        {
+            public static readonly Section Instance = new Section();
+
+            public void Dispose()
+            {
             }
         }
     }

@@ -17,10 +17,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// These fields must stay declared above the maps, because static initializers run in text
         /// order and a null key would make the map initializers throw.
         /// </summary>
-        public static readonly string Active = GetKeyHashFromKey( ManicTimeUsageTypes.Active );
-        public static readonly string Away = GetKeyHashFromKey( ManicTimeUsageTypes.Away );
-        public static readonly string SessionLocked = GetKeyHashFromKey( ManicTimeUsageTypes.SessionLocked );
-        public static readonly string PowerOff = GetKeyHashFromKey( ManicTimeUsageTypes.PowerOff );
+        public static readonly SourceKeyHash Active = GetKeyHashFromKey( ManicTimeUsageTypes.Active );
+        public static readonly SourceKeyHash Away = GetKeyHashFromKey( ManicTimeUsageTypes.Away );
+        public static readonly SourceKeyHash SessionLocked = GetKeyHashFromKey( ManicTimeUsageTypes.SessionLocked );
+        public static readonly SourceKeyHash PowerOff = GetKeyHashFromKey( ManicTimeUsageTypes.PowerOff );
 
         /// <summary>
         /// Maps a key hash to the usage type key it was computed from.
@@ -69,5 +69,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// key.
         /// </summary>
         public static string GetKeyHashFromKey(string key) => SourceWorkDayGroupHelper.GetKeyHashForKey(key);
+
+        public static int GetGroupSourceIdFromKeyHash(string keyHash) => SourceWorkDayGroupHelper.GetSourceIdForKeyHash(keyHash);
     }
 }

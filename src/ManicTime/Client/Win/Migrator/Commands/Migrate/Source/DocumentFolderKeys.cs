@@ -17,8 +17,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// Must stay above the maps below, since static initializers run in text order.
         /// </summary>
-        public static readonly string WebSites = GetKeyHashFromKey( WebSiteUsageType );
-        public static readonly string Files = GetKeyHashFromKey( FileUsageType );
+        public static readonly SourceKeyHash WebSites = GetKeyHashFromKey( WebSiteUsageType );
+        public static readonly SourceKeyHash Files = GetKeyHashFromKey( FileUsageType );
 
         private static readonly Dictionary<string, string> DocumentFolderMap = new Dictionary<string, string>
         {
@@ -53,5 +53,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         public static string GetKeyHashFromKey(string key) => SourceWorkDayGroupHelper.GetKeyHashForKey(key);
+
+        public static int GetFolderSourceIdFromKeyHash(string keyHash) => SourceWorkDayGroupHelper.GetSourceIdForKeyHash(keyHash);
     }
 }

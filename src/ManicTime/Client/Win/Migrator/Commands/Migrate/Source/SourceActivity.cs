@@ -48,5 +48,18 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             _endTime = endTime;
             _textData = textData;
         }
+
+        /// <summary>
+        /// A row of a timeline's Entries table; the parameters are named as its columns. The group
+        /// is the row's category, and ApplicationInfo holds the text data.
+        /// </summary>
+        public SourceActivity(int id, DateTime start, DateTime end, string caption, int? categoryId, string applicationInfo)
+            : this(id, caption, categoryId, null, start, end, applicationInfo)
+        {
+        }
+
+        public int Id => _activityId;
+        public int? GroupID => _groupId;
+        public int? GroupListID => _groupListId;
     }
 }

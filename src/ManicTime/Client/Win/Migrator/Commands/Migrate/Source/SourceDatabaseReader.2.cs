@@ -6,7 +6,6 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.RecentSearch;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
 using System.Data.SqlServerCe;
-using Oblatix.ManicTime.Shared.Database;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
 using Newtonsoft.Json;
 using Shared.Serilog;
@@ -100,7 +99,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// Streams timelines one row at a time with a single open connection held for the whole
         /// enumeration.
         /// </summary>
-        public IEnumerable<SourceTimeline> GetTimelines(CancellationToken cancellationToken)
+        public IEnumerable<SourceTimeline> GetTimelinesWithDetails(CancellationToken cancellationToken)
         {
             const string timelineSql = "SELECT * FROM [Timelines]";
 
@@ -184,7 +183,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// Streams stored servers with their login data and tokens as strings.
         /// </summary>
-        public IEnumerable<SourceServer> GetServers(CancellationToken cancellationToken)
+        public IEnumerable<SourceServer> GetServersWithLogins(CancellationToken cancellationToken)
         {
             const string sql = "SELECT * FROM [Servers]";
 

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
-using Oblatix.ManicTime.Shared.Configuration;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using Oblatix.ManicTime.Shared.Extensions;
 using System.Threading;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Blocks;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Extensions;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -16,7 +12,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 		/// An iterator, so nothing runs until enumeration starts; the connection stays open until
 		/// enumeration ends or the enumerator is disposed.
 		/// </summary>
-		public IEnumerable<SourceDbGroupStatistics> GetGroupStatistics(CancellationToken cancellationToken)
+		public IEnumerable<SourceDbGroupStatistics> GetGroupStatisticsFromValues(CancellationToken cancellationToken)
 		{
 			using (ScopeFactory.Create("Statistics", null))
 			{
@@ -96,7 +92,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 		/// Rows come back longest first, so callers can take only as many as they need and stop
 		/// reading early.
 		/// </summary>
-		public IEnumerable<SourceDbTopStatistics> GetTopStatistics(CancellationToken cancellationToken)
+		public IEnumerable<SourceDbTopStatistics> GetTopStatisticsFromValues(CancellationToken cancellationToken)
 		{
 			using (ScopeFactory.Create("Statistics", null))
 			{

@@ -1,12 +1,7 @@
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.CooperativeTags;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timespans;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Workspaces;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.WorkspaceTags;
 using ManicTime.Client.Win.Migrator.Extensions;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using ManicTime.Client.Win.Migrator.Infrastructure.Database;
-using ManicTime.Client.Win.Migrator.Infrastructure.Retrier;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -59,7 +54,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             }
         }
 
-        public IEnumerable<SourceTagSourceInstanceDocument> GetTagSourceInstanceDocuments(CancellationToken cancellationToken)
+        public IEnumerable<SourceTagSourceInstanceDocument> GetTagSourceInstanceDocumentsFromTimesheets(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             using(OperationScope.Begin(nameof(GetTagSourceInstanceDocuments)))

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
-using Finkit.ManicTime.Shared.Database;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.PinnedTags;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
@@ -315,7 +314,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             }
         }
 
-        public IEnumerable<SourceTagShortcut> GetTagShortcuts(CancellationToken cancellationToken)
+        public IEnumerable<SourceTagShortcut> GetTagShortcutsFromColumns(CancellationToken cancellationToken)
         {
             using (ConsoleEntry.Info("TagShortcuts"))
             using (var file = OpenConnection(cancellationToken))

@@ -27,6 +27,15 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public bool? IsDefaultInstanceName => _isDefaultInstanceName;
 
+        public string UserName { get; set; }
+
+        /// <summary>
+        /// Null means it is not known whether the account is shared.
+        /// </summary>
+        public bool? IsSharedAccount { get; set; }
+
+        public object ClientSettings { get; set; }
+
         public SourceDatabaseSettings( string databaseId, string instanceName, bool? isDefaultInstanceName )
         {
             _databaseId = databaseId;

@@ -14,9 +14,29 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             Key = key;
         }
 
+        /// <summary>
+        /// A row of the TimelineDefinitions table; the parameters are named as its columns.
+        /// </summary>
+        public SourceFolder(int id, string key, string name, int backgroundColor)
+            : this(id, name, backgroundColor, key)
+        {
+        }
+
+        public SourceFolder(int folderId, int parentFolderId, string name, string description)
+            : this(folderId, name, 0, null)
+        {
+            ParentFolderId = parentFolderId;
+            Description = description;
+        }
+
         public int FolderId { get; }
         public string DisplayName { get; }
         public int Color { get; }
         public string Key { get; }
+        public int ParentFolderId { get; }
+        public string Description { get; }
+
+        public int Id => FolderId;
+        public int SourceId => FolderId;
     }
 }

@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Shared.Storage.Timelines.ChangeLogs;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     public class SourceGroup
@@ -20,6 +25,30 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             SkipColor = skipColor;
         }
 
+        /// <summary>
+        /// A row of the Categories table; the parameters are named as its columns.
+        /// </summary>
+        public SourceGroup(int id, string key, string name, int backgroundColor)
+            : this(id, name, backgroundColor, null, null, null, null, key, false, false)
+        {
+        }
+
+        /// <summary>
+        /// A group with its statistics group (name, description) and that group's folder.
+        /// </summary>
+        public SourceGroup(int groupId, int? originalGroupId, string folderName, string name, DateTime startTime, DateTime endTime, string folderDescription, string description, int? previousGroupId, int? nextGroupId)
+            : this(groupId, name, 0, null, null, null, null, null, false, false)
+        {
+            OriginalGroupId = originalGroupId;
+            FolderName = folderName;
+            StartTime = startTime;
+            EndTime = endTime;
+            FolderDescription = folderDescription;
+            Description = description;
+            PreviousGroupId = previousGroupId;
+            NextGroupId = nextGroupId;
+        }
+
         public int GroupId { get; }
         public string DisplayName { get; }
         public int Color { get; }
@@ -30,6 +59,24 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public string Key { get; }
         public bool DeleteWhenNotUsed { get; }
         public bool SkipColor { get; }
+        public int? OriginalGroupId { get; }
+        public string FolderName { get; }
+        public DateTime StartTime { get; }
+        public DateTime EndTime { get; }
+        public string FolderDescription { get; }
+        public string Description { get; }
+        public int? PreviousGroupId { get; }
+        public int? NextGroupId { get; }
+
+        /// <summary>
+        /// No query of the reader reads a group list of a group, so it stays null.
+        /// </summary>
+        public int? GroupListId { get; }
+
+        public int Id => GroupId;
+        public int SourceId => GroupId;
+        public string Name => DisplayName;
+        public string KeyHash => Key;
 
         /// <summary>
         /// Builds a copy with only FolderId set to null, leaving the original instance unchanged;
@@ -57,9 +104,39 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             GroupIds = groupIds;
         }
 
+        /// <summary>
+        /// One row of the ShortcutCategories table: one group of the list. The parameters are
+        /// named as its columns.
+        /// </summary>
+        public SourceGroupList(int shortcutGroupId, int entryId)
+            : this(shortcutGroupId, false, null, new[] { entryId })
+        {
+        }
+
+        public SourceGroupList(int groupListId, int? parentGroupId, byte boxOrder, int[] groupIds)
+            : this(groupListId, false, null, groupIds)
+        {
+            ParentGroupId = parentGroupId;
+            BoxOrder = boxOrder;
+        }
+
         public int GroupListId { get; }
         public bool DeleteWhenNotUsed { get; }
         public int? Color { get; }
         public int[] GroupIds { get; }
+        public int? ParentGroupId { get; }
+        public byte BoxOrder { get; }
+
+        public int Id => GroupListId;
+        public int[] GroupIDs => GroupIds;
+
+        /// <summary>
+        /// The list's values in a change log: its groups by their new ids, in the list's order.
+        /// Every group of the list must have a new id.
+        /// </summary>
+        public EntityValues GetEntityValues(Dictionary<int, int> groupsNewIDs)
+        {
+            return new EntityValues { [nameof(GroupIds)] = GroupIds.Select(id => groupsNewIDs[id]).ToArray() };
+        }
     }
 }

@@ -7,5 +7,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
     {
         public int GroupStatisticsId { get; set; }
         public string Operator { get; set; }
+        public string Key { get; set; }
+        public string Group { get; set; }
+        public int Count { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
 {
     /// <summary>
@@ -6,5 +8,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
     public class SourceServerTagSourceSettings
     {
         public int ServerId { get; set; }
+
+        public static explicit operator SourceServerTagSourceSettings(string settings) => JsonConvert.DeserializeObject<SourceServerTagSourceSettings>(settings);
     }
 }

@@ -56,7 +56,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
                 CreatedOn = sourceTimeline.CreatedAt,
                 Description = string.IsNullOrEmpty(sourceTimeline.Description) ? null : sourceTimeline.Description,
                 Archived = sourceTimeline.Archived,
-                Key = sourceTimeline.Key,
+                TimelineKey = sourceTimeline.Key,
                 AssociatedResourceKey = associatedResourceKey,
                 Enabled = sourceTimeline.Enabled,
                 Data = data,

@@ -25,5 +25,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// properties.
         /// </summary>
         public Dictionary<string, object> Properties { get; set; }
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string ContentType { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public string Description { get; set; }
+        public bool Archived { get; set; }
+        public string AssociatedResourceKey { get; set; }
+        public bool Enabled { get; set; }
+        public Dictionary<string, object> Data { get; set; }
     }
 }

@@ -17,7 +17,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
             // Pairs each old instance id with its converted document so the caller can build the
             // old-to-new id map used for the cache lists.
             return sourceDatabaseReader
-                .EnumerateTagSourceInstanceDocuments(cancellationToken)
+                .GetTagSourceInstanceDocuments(cancellationToken)
                 .CreateTagSourceInstanceDocuments(sourceDatabaseReader, migrationInfo, cancellationToken)
                 .Select(x => new Tuple<int, TagSourceInstanceDocument>(x.TagSourceInstanceId, CreateTagSourceInstanceDocument(x)))
                 .ToArray();
@@ -29,7 +29,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
         {
             // Materialized once so the lookup per map entry does not re-read the database.
             var cacheDocuments = sourceDatabaseReader
-                .EnumerateTagSourceInstanceCacheDocuments(cancellationToken)
+                .GetTagSourceInstanceCacheDocuments(cancellationToken)
                 .ToArray();
 
             // Driven by the id map, not by the cache rows, so only migrated instances get a cache

@@ -30,7 +30,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                             d.IsApprovedTagSource,
                             d.Settings,
                             metadata.UpdatedUtcTime,
-                            d.Timestamp)));
+                            d.Timestamp) { PluginKey = d.PluginKey, Url = d.Url, UseInClientMigration = d.UseInClientMigration }));
         }
 
         public async Task<TagSourceInstanceDocument> SaveAsync(TagSourceInstanceDocument tagSourceInstance, CancellationToken cancellationToken)

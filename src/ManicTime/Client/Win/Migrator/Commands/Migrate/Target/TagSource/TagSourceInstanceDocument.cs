@@ -21,6 +21,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
         public ExpandoObject Settings { get; set; }
 
+        public string PluginKey { get; set; }
+
+        public string Url { get; set; }
+
+        public bool UseInClientMigration { get; set; }
+
         public DateTime UpdatedUtcTime => _updatedUtcTime;
 
         public string Timestamp => _timestamp;

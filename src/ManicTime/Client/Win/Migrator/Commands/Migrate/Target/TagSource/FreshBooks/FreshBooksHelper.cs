@@ -22,7 +22,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshB
 
             // Records are read for the whole source database, not filtered by this instance, so
             // every FreshBooks instance receives the same set.
-            var dailyTimeEntries = sourceDatabaseReader.GetFreshBooksDailyTimeEntriesPerProject(cancellationToken);
+            var dailyTimeEntries = sourceDatabaseReader.ReadFreshBooksDailyTimeEntryPerProject(cancellationToken);
             var targetSettings = new FreshBooksTagSourceSettings
             {
                 EnableRounding = settings.EnableRounding,

@@ -15,7 +15,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.Server
         {
             var settings = (SourceServerTagSourceSettings) document.Settings;
 
-            if (migrationInfo.ServerId == settings.ServerId)
+            if (migrationInfo.PrimarySourceServerId == settings.ServerId)
             {
                 // Old server settings are not carried over; the new settings start from an empty
                 // string.

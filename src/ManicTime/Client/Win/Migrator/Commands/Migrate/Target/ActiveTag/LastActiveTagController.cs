@@ -1,0 +1,9 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
+{
+    /// <summary>
+    /// Document of the last active tag controller state; LastActiveTagDatabase stores it as given.
+    /// </summary>
+    public class LastActiveTagController
+    {
+    }
+}
