@@ -16,29 +16,12 @@ partial class MigrationStartupService : IStartupService
         return ScopeFactory.Begin(name, null);
     }
 
-    private static string blq => throw new NotImplementedException();
-
     private Task StoreMigrationInfoAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         throw new NotImplementedException();
     }
 
     private Task MigrateTimelinesAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
-    {
-        throw new NotImplementedException();
-    }
-
-    private Task MigrateTimesheetsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
-    {
-        throw new NotImplementedException();
-    }
-
-    private Task MigratePendingAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
-    {
-        throw new NotImplementedException();
-    }
-
-    private void UploadToServerSettings(MigrationInfo migrationInfo, int? defaultDisplayFromDate)
     {
         throw new NotImplementedException();
     }
