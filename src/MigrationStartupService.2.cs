@@ -121,7 +121,7 @@ partial class MigrationStartupService : IStartupService
                 // sharing one sequence and order counter.
                 foreach (var group in computerUsageGroupKeys.Select(x => groups[ComputerUsageKeys.GetGroupSourceIdFromKeyHash(x)]))
                 {
-                    ReadComputerUsageByGroupSourceId(timelineRootPath, changeLogSchema, group.SourceId, mapAppIdDictionary, mapProjectIdDictionary, sourceIdToCategoryDictinary, groups, folders, timelineCommands, categoryNameDictionary, ref commandSequenceNo, ref commandOrder);
+                    AppendGroupChange(timelineRootPath, changeLogSchema, group.SourceId, mapAppIdDictionary, mapProjectIdDictionary, sourceIdToCategoryDictinary, groups, folders, timelineCommands, categoryNameDictionary, ref commandSequenceNo, ref commandOrder);
                 }
 
                 return timelineCommands.ToArray();
@@ -137,8 +137,8 @@ partial class MigrationStartupService : IStartupService
         using (MeasureTime("ReadFoldersForTargetTimeline"))
         {
             SourceFolder[] sourceFolders = sourceDatabaseReader.GetFolders(sourceId, cancellationToken).ToArray();
-            int[] useFolderIds = sourceFolders.Select(x => x.SourceId).Distinct().Where(x => mapAppIdDictionary.ContainsKey(x)).ToArray();
-            // None of the folders has a mapped target id, so no changes are produced.
+            int[] useFolderIds = sourceFolders.Select(x => x.SourceId).Distinct().Where(x => !mapAppIdDictionary.ContainsKey(x)).ToArray();
+            // Every folder already has a mapped target id, so no changes are produced.
             if (useFolderIds.Any() == false)
             {
                 return new Change[0];
@@ -147,8 +147,8 @@ partial class MigrationStartupService : IStartupService
             var timelineCommands = new List<Change>();
             foreach (var sourceFolder in sourceFolders)
             {
-                // Only mapped folders go into the lookup passed along. Every source folder is
-                // still visited.
+                // Only folders not mapped yet go into the lookup passed along. Every source folder
+                // is still visited.
                 AppendFolderChanges(timelineRootPath, sourceFolder.SourceId, mapAppIdDictionary, sourceFolders.Where(x => useFolderIds.Contains(x.SourceId)).ToDictionary(x => x.SourceId), timelineCommands, ref commandSequenceNo, ref commandOrder);
             }
 

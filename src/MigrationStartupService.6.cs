@@ -67,7 +67,7 @@ internal partial class MigrationStartupService : IStartupService
             changeContext.EntityKeys = new List<EntityKeyItem>();
             Action<Change> changeAction = changeContext.QueueChange;
 
-            var entityChanges = CreateEntityChanges(sourceTimeline.SchemaName, timeline.TimelineKey, entityIdMap, activityIdMap, nameMap, keyIndex, cancellationToken);
+            var entityChanges = ReadDocumnetsForTargetTimelineReadWrite(sourceTimeline.SchemaName, timeline.GetVersionToken(), entityIdMap, activityIdMap, nameMap, keyIndex, cancellationToken);
 
             RandomSequence randomSequence = entityChanges.FirstOrDefault()?.Sequence;
             RandomSequence secondRandomSequence = entityChanges.LastOrDefault()?.Sequence;
@@ -78,7 +78,7 @@ internal partial class MigrationStartupService : IStartupService
                 : 0;
             EnumerableHelper.Each(entityChanges, changeAction);
 
-            var sourceChanges = CreateSourceChanges(sourceTimeline.SchemaName, sourceTimeline.Id, entityIdMap, secondRandomSequence, position, cancellationToken);
+            var sourceChanges = ReadFoldersForTargetTimeline(sourceTimeline.SchemaName, sourceTimeline.Id, entityIdMap, secondRandomSequence, position, cancellationToken);
 
             randomSequence = randomSequence ?? sourceChanges.FirstOrDefault()?.Sequence;
             // The second sequence falls back to the entity stage's value when there are no source
@@ -106,9 +106,9 @@ internal partial class MigrationStartupService : IStartupService
 
                     using (ScopeFactory.Begin(StringTable.Get(19648), null))
                     {
-                        var activityChanges = CreateActivityChanges(
+                        var activityChanges = BuildChangeList(
                             sourceTimeline.SchemaName,
-                            timeline.TimelineKey,
+                            timeline.GetVersionToken(),
                             activityBatch,
                             entityIdMap,
                             activityIdMap,

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using Mono.Data.Sqlite;
 
 namespace Migrator.Tests
@@ -48,6 +49,17 @@ namespace Migrator.Tests
                     command.ExecuteNonQuery();
                 }
             }
+        }
+
+        /// <summary>
+        /// Makes an old database with the given rows in a folder of its own, and the program's
+        /// reader on it.
+        /// </summary>
+        public static SourceDatabaseReader CreateOldDatabaseReader(string rows)
+        {
+            var path = Path.Combine(CreateFolder(), "Magnoise");
+            CreateOldDatabase(path, rows);
+            return new SourceDatabaseReader(path, null);
         }
 
         public static MigratorRun Start(string settingsPath, params string[] args)

@@ -1,7 +1,13 @@
 // Stand-in for the client's shared library: timelines, their change logs and the changes in them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql.Timelines.Dto;
+using Shared.Storage.DocumentDb;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
@@ -39,11 +45,12 @@ namespace Shared.Storage
 
 namespace Shared.Storage.Timelines
 {
-    /// <summary>
-    /// The timeline service's members come with the migration steps that call them (issues 8/9).
-    /// </summary>
     public interface ITimelineService
     {
+        /// <summary>
+        /// Creates a timeline of the schema with its change log and the change log's tables.
+        /// </summary>
+        Task<Timeline> CreateTimelineAsync(IDatabaseTransaction transaction, ChangeLogSchema schema, CancellationToken cancellationToken);
     }
 
     public class Timeline
@@ -77,6 +84,7 @@ namespace Shared.Storage.Timelines.ChangeLogs
     {
         Activity,
         Folder,
+        Group,
         GroupList
     }
 
@@ -212,6 +220,7 @@ namespace Shared.Storage.Timelines.ChangeLogs.Schema
             {
                 { ChangeLogs.EntityTypes.Activity, new ChangeLogEntityType(null) },
                 { ChangeLogs.EntityTypes.Folder, new ChangeLogEntityType("Key") },
+                { ChangeLogs.EntityTypes.Group, new ChangeLogEntityType("Key") },
                 { ChangeLogs.EntityTypes.GroupList, new ChangeLogEntityType("GroupIds") }
             };
 
@@ -220,16 +229,25 @@ namespace Shared.Storage.Timelines.ChangeLogs.Schema
         public static readonly ChangeLogSchema Document = new ChangeLogSchema(2, "Documents", "Documents", EntityTypes);
 
         public static readonly ChangeLogSchema ComputerUsage = new ChangeLogSchema(3, "ComputerUsage", "ComputerUsage", EntityTypes);
+
+        /// <summary>
+        /// The schema of that key; a key of no known schema gets a schema of its own with the same
+        /// entity types.
+        /// </summary>
+        public static ChangeLogSchema Get(string key) =>
+            new[] { Application, Document, ComputerUsage }.FirstOrDefault(x => x.Key == key)
+            ?? new ChangeLogSchema(0, key, key, EntityTypes);
     }
 }
 
 namespace Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey
 {
-    /// <summary>
-    /// The index's members come with the migration steps that call them (issues 8/9).
-    /// </summary>
     public interface IChangeLogEntityKeyIndexDatabase
     {
+        /// <summary>
+        /// Adds the entity keys of a change log to its key index table.
+        /// </summary>
+        Task InsertAsync(IDatabaseTransaction transaction, string changeLogKey, IEnumerable<EntityKeyItem> items, CancellationToken cancellationToken);
     }
 
     public class EntityValueKey
@@ -309,14 +327,48 @@ namespace Shared.Storage.Databases.Sql.Timelines
     }
 
     /// <summary>
-    /// Creating the tables belongs with creating the change log, which comes with the timeline
-    /// service's members (issues 8/9).
+    /// A timeline's change log is a document found by its key, which also names the change log's
+    /// content, change and entity key tables.
     /// </summary>
     public class SqlTimelineDatabaseProvider : ISqlTimelineDatabaseProvider, ITimelineService, IChangeLogEntityKeyIndexDatabase
     {
+        private const int BatchSize = 100;
+
+        private readonly SqlDocumentDatabase _documentDatabase;
+
+        public SqlTimelineDatabaseProvider(SqlDocumentDatabase documentDatabase)
+        {
+            _documentDatabase = documentDatabase;
+        }
+
         public string GetContentTableFromChangeLog(string changeLogKey) => $"[{changeLogKey}_Content]";
 
         public string GetChangeTableFromChangeLog(string changeLogKey) => $"[{changeLogKey}_Changes]";
+
+        private static string GetEntityKeyTableFromChangeLog(string changeLogKey) => $"[{changeLogKey}_EntityKeys]";
+
+        public async Task<Timeline> CreateTimelineAsync(IDatabaseTransaction transaction, ChangeLogSchema schema, CancellationToken cancellationToken)
+        {
+            var timelineKey = Guid.NewGuid();
+            var key = "timeline_" + timelineKey.ToString("N");
+            await transaction
+                .CommandAsync(
+                    $"CREATE TABLE {GetContentTableFromChangeLog(key)} (contentId INTEGER PRIMARY KEY, content BLOB NOT NULL);" +
+                    $"CREATE TABLE {GetChangeTableFromChangeLog(key)} (sequenceNum INTEGER NOT NULL, contentId INTEGER NOT NULL);" +
+                    $"CREATE TABLE {GetEntityKeyTableFromChangeLog(key)} (entityTypeId INTEGER NOT NULL, key TEXT, sequence INTEGER NOT NULL, entityId INTEGER NOT NULL);",
+                    new DbQueryParameter[0],
+                    cancellationToken)
+                .ConfigureAwait(false);
+            var changeLog = new ChangeLog { Key = key, Name = key, BatchSize = BatchSize };
+            await _documentDatabase.CreateAsync(transaction, new ChangeLogDto { ChangeLog = changeLog }, cancellationToken).ConfigureAwait(false);
+            return new Timeline(key, timelineKey, schema);
+        }
+
+        public Task InsertAsync(IDatabaseTransaction transaction, string changeLogKey, IEnumerable<EntityKeyItem> items, CancellationToken cancellationToken) =>
+            transaction.InsertAsync(
+                GetEntityKeyTableFromChangeLog(changeLogKey),
+                items.Select(x => DbRow.Create((int)x.EntityTypeId, x.Key.Value?.ToString(), x.Index.Sequence.Value, x.EntityId)),
+                cancellationToken);
     }
 }
 

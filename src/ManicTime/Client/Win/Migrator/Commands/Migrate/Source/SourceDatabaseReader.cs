@@ -36,7 +36,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
                 // ExecuteScalar gives null when no row matches, and then no settings object is
                 // created.
-                var json = file.ExecuteScalar<string>(sql);
+                var json = file.ExecuteScalar<string>(sql, new KeyValuePair<string, object>("ConfigurationKey", "DatabaseSettings"));
                 return json == null
                     ? null
                     : JsonConvert.DeserializeObject<SourceDatabaseSettings>(json, GetJsonSettings());
@@ -146,8 +146,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // language=sql
                 var sql = "SELECT [ShortcutGroupId], [EntryId], [Position] FROM [ShortcutCategories] WHERE [ShortcutGroupId] IN @Ids ORDER BY [ShortcutGroupId], [Position]";
+                // Each row holds one group of a list, so the rows of a list are joined into one,
+                // its groups in position order.
                 foreach (var groupList in file.Query<SourceGroupList>(sql,
-                    new KeyValuePair<string, object>("Ids", groupListIds)))
+                    new KeyValuePair<string, object>("Ids", groupListIds))
+                    .GroupBy(x => x.Id, (id, rows) => new SourceGroupList(id, false, null, rows.SelectMany(x => x.GroupIds).ToArray())))
                 {
                     yield return groupList;
                 }
