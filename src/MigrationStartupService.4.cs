@@ -20,6 +20,7 @@ internal partial class MigrationStartupService : IStartupService
 		await MigrateTimesheetsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 		await MigratePendingAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
+		MigrationResult.Completed = true;
 		ConsoleEntry.Finish(true);
 		return default(StartupServiceStartResult);
 	}
