@@ -84,6 +84,9 @@ namespace Shared.Storage.DocumentDb
             return Task.FromResult(documents);
         }
 
+        public Task<IEnumerable<T>> GetAsync<T>(DocumentQuery query, CancellationToken cancellationToken) =>
+            InTransactionAsync(transaction => GetAsync<T>(transaction, query, cancellationToken));
+
         protected abstract IDatabaseTransaction BeginTransaction();
 
         protected abstract Task<int> NextIdAsync(IDatabaseTransaction transaction, CancellationToken cancellationToken);

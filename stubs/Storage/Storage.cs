@@ -1,11 +1,15 @@
 // Stand-in for the client's shared library: the storage's start-up (pointing it at the database
-// that the settings name, creating the schema), its registrations, and the databases built over
-// the document database.
+// that the settings name, creating the schema), its registrations, and the timesheet,
+// QuickBooks-settings and settings databases built over the document database.
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared.TimeSheet;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.DocumentDb;
 using Shared.Storage.Sqlite;
@@ -13,6 +17,8 @@ using Shared.Storage.Sqlite.DocumentDb;
 using Shared.Storage.Sqlite.Sequences;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Shared.Storage
 {
@@ -103,9 +109,11 @@ CREATE TABLE IF NOT EXISTS [sequence] (
     }
 }
 
-// The members of these three come with the migration steps that call them (issues 8/9).
 namespace Shared.Storage.Timesheets
 {
+    /// <summary>
+    /// Keeps the saved timesheet views, one document each.
+    /// </summary>
     public class TimesheetDatabase
     {
         private readonly DocumentDatabase _documentDatabase;
@@ -114,11 +122,40 @@ namespace Shared.Storage.Timesheets
         {
             _documentDatabase = documentDatabase;
         }
+
+        public Task<TimesheetView> SaveAsync(TimesheetView timesheetView, CancellationToken cancellationToken) =>
+            _documentDatabase.CreateAsync(timesheetView, cancellationToken);
+    }
+
+    /// <summary>
+    /// One saved timesheet view: its date range, columns, timelines (by their keys) and rounding.
+    /// </summary>
+    public class TimesheetView
+    {
+        public string Name { get; set; }
+        public string NameTranslationKey { get; set; }
+        public string Filter { get; set; }
+        public bool UseTimeFormat { get; set; }
+        public TotalType TotalBy { get; set; }
+        public int? DateRangeType { get; set; }
+        public int? DateRangeFrom { get; set; }
+        public int? DateRangeTo { get; set; }
+        public bool IncludeComments { get; set; }
+        public bool HideZeroResultColumns { get; set; }
+        public int[] ColumnTypes { get; set; }
+        public string[] TimelineKeys { get; set; }
+        public bool EnableRounding { get; set; }
+        public int RoundingPrecision { get; set; }
+        public RoundingOption RoundingOption { get; set; }
+        public bool NeverRoundToZero { get; set; }
     }
 }
 
 namespace Shared.Storage.QuickBooksSettings
 {
+    /// <summary>
+    /// Keeps the automatic QuickBooks export settings as one document.
+    /// </summary>
     public class QuickBooksSettingsDatabase
     {
         private readonly DocumentDatabase _documentDatabase;
@@ -127,11 +164,26 @@ namespace Shared.Storage.QuickBooksSettings
         {
             _documentDatabase = documentDatabase;
         }
+
+        public Task<QuickBooksExportSettings> SaveAsync(QuickBooksExportSettings settings, CancellationToken cancellationToken) =>
+            _documentDatabase.CreateAsync(settings, cancellationToken);
+    }
+
+    /// <summary>
+    /// The export settings' values, kept as they are given.
+    /// </summary>
+    public class QuickBooksExportSettings
+    {
+        [JsonExtensionData]
+        public IDictionary<string, JToken> Values { get; set; }
     }
 }
 
 namespace Shared.Storage.AppSettings
 {
+    /// <summary>
+    /// Keeps the client's dynamic settings as one document.
+    /// </summary>
     public class SettingsDatabase
     {
         private readonly DocumentDatabase _documentDatabase;
@@ -139,6 +191,42 @@ namespace Shared.Storage.AppSettings
         public SettingsDatabase(DocumentDatabase documentDatabase)
         {
             _documentDatabase = documentDatabase;
+            _documentDatabase.Configure(
+                DocumentConfiguration
+                    .Create<SettingsDocument>()
+                    .PartitionKey(x => x.Id)
+                    .Sync((x, by) => new SettingsDocument { Id = by.Id, Values = x.Values }));
         }
+
+        /// <summary>
+        /// The stored settings; none are stored yet gives settings without values.
+        /// </summary>
+        public async Task<DynamicSettings> GetAsync(CancellationToken cancellationToken)
+        {
+            var document = await GetDocumentAsync(cancellationToken).ConfigureAwait(false);
+            return new DynamicSettings(document?.Values ?? new Dictionary<string, object>());
+        }
+
+        /// <summary>
+        /// Replaces the stored settings with the given ones.
+        /// </summary>
+        public async Task SaveAsync(DynamicSettings settings, CancellationToken cancellationToken)
+        {
+            var stored = await GetDocumentAsync(cancellationToken).ConfigureAwait(false);
+            var document = new SettingsDocument { Id = stored?.Id ?? 0, Values = settings.Values.ToDictionary(x => x.Key, x => x.Value) };
+            await (stored == null
+                ? _documentDatabase.CreateAsync(document, cancellationToken)
+                : _documentDatabase.UpdateAsync(document, cancellationToken)).ConfigureAwait(false);
+        }
+
+        private async Task<SettingsDocument> GetDocumentAsync(CancellationToken cancellationToken) =>
+            (await _documentDatabase.GetAsync<SettingsDocument>(DocumentQuery.All, cancellationToken).ConfigureAwait(false)).SingleOrDefault();
+    }
+
+    public class SettingsDocument
+    {
+        public int Id { get; set; }
+
+        public Dictionary<string, object> Values { get; set; }
     }
 }

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
+using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
@@ -23,9 +25,30 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             }
         }
 
+        /// <summary>
+        /// Reads the server settings kept as JSON under the given name of the ApplicationSettings
+        /// table: the servers' default display date and the servers, each by its old id and whether
+        /// it is enabled. A server takes the id that the migration gave it; a server that the
+        /// migration did not map is left out. A setting never stored gives no date and no servers.
+        /// </summary>
         public Tuple<int?, SettingsServerDto[]> GetServerSettings(string settingName, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
-            throw new NotImplementedException();
+            using (var connection = OpenConnection(cancellationToken))
+            {
+                // language=sql
+                var sql = "SELECT [Value] FROM [ApplicationSettings] WHERE [Name] = @Name";
+                var json = connection.ExecuteScalar<string>(sql, new KeyValuePair<string, object>("Name", settingName));
+                var settings = json == null ? new JObject() : JObject.Parse(json);
+                var servers = (settings["Servers"] ?? new JArray())
+                    .Where(x => migrationInfo.SourceServerIdToTargetServerIdMap.ContainsKey((int)x["ServerId"]))
+                    .Select(x => new SettingsServerDto
+                    {
+                        ServerId = migrationInfo.SourceServerIdToTargetServerIdMap[(int)x["ServerId"]],
+                        Enabled = (bool?)x["Enabled"] == true
+                    })
+                    .ToArray();
+                return Tuple.Create((int?)settings["DefaultDisplayFromDate"], servers);
+            }
         }
 
         // The parts open their connection under several names; each is the one that

@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.PinnedTags
 {
     /// <summary>
@@ -9,9 +13,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.PinnedTags
     }
 
     /// <summary>
-    /// One pinned tag.
+    /// One pinned tag; its values are carried over as they were stored.
     /// </summary>
     public class SourcePinnedTag
     {
+        [JsonExtensionData]
+        public IDictionary<string, JToken> Values { get; set; }
     }
 }

@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
 {
     /// <summary>
@@ -5,5 +9,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag
     /// </summary>
     public class LastActiveTagController
     {
+        [JsonExtensionData]
+        public IDictionary<string, JToken> Values { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags
         {
             return sourceDatabaseReader
                 .GetPinnedTags(cancellationToken)?
-                .Select(x => new PinnedTag())
+                .Select(x => new PinnedTag { Values = x.Values })
                 .ToArray();
         }
     }

@@ -1,3 +1,8 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Shared.Storage.DocumentDb;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch
@@ -15,12 +20,19 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch
             _documentDatabase = documentDatabase;
             _documentDatabase.Configure(DocumentConfiguration.Create<RecentSearches>());
         }
+
+        public async Task SaveAsync(RecentSearches recentSearches, CancellationToken cancellationToken)
+        {
+            await _documentDatabase.CreateAsync(recentSearches, cancellationToken).ConfigureAwait(false);
+        }
     }
 
     /// <summary>
-    /// Document of the recent searches.
+    /// Document of the recent searches; its values are the old ones.
     /// </summary>
     public class RecentSearches
     {
+        [JsonExtensionData]
+        public IDictionary<string, JToken> Values { get; set; }
     }
 }

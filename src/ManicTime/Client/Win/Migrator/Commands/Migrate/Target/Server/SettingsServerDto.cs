@@ -5,6 +5,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server
     /// </summary>
     public class SettingsServerDto
     {
+        /// <summary>
+        /// The id that the migration gave the server.
+        /// </summary>
+        public string ServerId { get; set; }
+
         public bool Enabled { get; set; }
     }
 }

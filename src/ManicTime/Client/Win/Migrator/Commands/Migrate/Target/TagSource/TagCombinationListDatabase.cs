@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Shared.Storage.DocumentDb;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
@@ -15,6 +17,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                 DocumentConfiguration
                     .Create<TagCombinationListDto>()
                     .WithUniqueIndex(d => d.TagSourceInstanceId, d => d.ToString()));
+        }
+
+        public async Task<TagCombinationListDto> SaveAsync(TagCombinationListDto tagCombinationList, CancellationToken cancellationToken)
+        {
+            return await _documentDatabase.CreateAsync(tagCombinationList, cancellationToken).ConfigureAwait(false);
         }
 
         private readonly DocumentDatabase _documentDatabase;

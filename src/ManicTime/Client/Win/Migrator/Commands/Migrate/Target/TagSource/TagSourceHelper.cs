@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.FreshBooks;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource.ServerTags;
 using Newtonsoft.Json;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
@@ -62,6 +64,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                     tagSourceInstanceDocument = tagSourceInstanceDocument.CreateTagSourceInstanceDocumentWithExtendedAccountInfo(
 						sourceDatabaseReader,
 						cancellationToken);
+                }
+                // The FreshBooks instances take the daily records into their settings; a server's
+                // tag source is kept only for the primary server.
+                else if (pluginKey == "FreshBooksTagSource")
+                {
+                    tagSourceInstanceDocument = FreshBooksHelper.MigrateDocument(tagSourceInstanceDocument, sourceDatabaseReader, cancellationToken);
+                }
+                else if (pluginKey == "ServerTagSource")
+                {
+                    tagSourceInstanceDocument = ServerTagsHelper.MigrateDocument(tagSourceInstanceDocument, migrationInfo);
                 }
 
                 // Either conversion may return null, which drops the instance from the migration

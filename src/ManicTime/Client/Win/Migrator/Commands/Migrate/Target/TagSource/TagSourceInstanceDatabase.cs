@@ -23,7 +23,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
                     .WithIndex(d => d.UpdatedUtcTime)
                     .ConfigureMetadata(
                         (d, metadata) => new TagSourceInstanceDocument(
-                            d.TagSourceInstanceId,
+                            metadata.Id,
                             d.ServiceProviderId,
                             d.Name,
                             d.StartingTags,
