@@ -1,10 +1,29 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Migrator.Tests
 {
     public class MigrateTests
     {
+        [Fact]
+        public void MigrateCopiesTheNewCoreDatabaseIntoTheOldDataFolderAndRemovesTheOldDatabase()
+        {
+            var folder = MigratorRun.CreateFolder();
+            var oldDatabase = Path.Combine(folder, "Magnoise");
+            MigratorRun.CreateOldDatabase(oldDatabase, "INSERT INTO [Timelines] ([Id], [Key], [Name], [Position]) VALUES (1, 'Applications', 'Apps', 1);");
+            var settings = MigratorRun.WriteSettings(folder, folder, Path.Combine(folder, "new"));
+
+            var run = MigratorRun.Start(settings, "migrate");
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.Contains("100%", run.Output);
+            Assert.Contains("Your database successfully upgraded", run.Output);
+            Assert.False(File.Exists(oldDatabase));
+            var coreDatabase = $"Data Source={Path.Combine(folder, "ManicTimeCore.db")}";
+            Assert.Equal("Applications", (string)MigratorRun.ReadDocuments(coreDatabase, "ViewTimeline").Single()["TimelineKey"]);
+        }
+
         [Fact]
         public void MissingOldDatabaseWritesItsErrorAndEndsWithExitCodeOne()
         {

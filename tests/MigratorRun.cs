@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using Mono.Data.Sqlite;
+using Newtonsoft.Json.Linq;
 
 namespace Migrator.Tests
 {
@@ -60,6 +62,30 @@ namespace Migrator.Tests
             var path = Path.Combine(CreateFolder(), "Magnoise");
             CreateOldDatabase(path, rows);
             return new SourceDatabaseReader(path, null);
+        }
+
+        /// <summary>
+        /// The documents of the given type in the new database of that connection string, in the
+        /// order they were stored.
+        /// </summary>
+        public static List<JObject> ReadDocuments(string connectionString, string type)
+        {
+            using (var connection = new SqliteConnection(connectionString))
+            using (var command = connection.CreateCommand())
+            {
+                connection.Open();
+                command.CommandText = "SELECT json FROM [documents] WHERE type = @type ORDER BY id";
+                command.Parameters.AddWithValue("@type", type);
+                var documents = new List<JObject>();
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        documents.Add(JObject.Parse(reader.GetString(0)));
+                    }
+                }
+                return documents;
+            }
         }
 
         public static MigratorRun Start(string settingsPath, params string[] args)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -152,25 +151,8 @@ INSERT INTO [FreshBooksDailyTimeEntryPerProject] ([Json], [Id]) VALUES ('{""Date
             /// The documents of the given type in the new core database that the settings name, in
             /// the order they were stored.
             /// </summary>
-            public List<JObject> Documents(string type)
-            {
-                using (var connection = new SqliteConnection((string)Settings["Values"]["DatabaseConnection"]))
-                using (var command = connection.CreateCommand())
-                {
-                    connection.Open();
-                    command.CommandText = "SELECT json FROM [documents] WHERE type = @type ORDER BY id";
-                    command.Parameters.AddWithValue("@type", type);
-                    var documents = new List<JObject>();
-                    using (var reader = command.ExecuteReader())
-                    {
-                        while (reader.Read())
-                        {
-                            documents.Add(JObject.Parse(reader.GetString(0)));
-                        }
-                    }
-                    return documents;
-                }
-            }
+            public List<JObject> Documents(string type) =>
+                MigratorRun.ReadDocuments((string)Settings["Values"]["DatabaseConnection"], type);
         }
     }
 }

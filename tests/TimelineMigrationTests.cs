@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
-using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Shared.Storage;
 using Shared.Storage.Timelines.ChangeLogs;
@@ -39,14 +38,10 @@ namespace Migrator.Tests
             Assert.Contains("19683timeline_", run.Output);
             var values = JObject.Parse(File.ReadAllText(settings))["Values"];
             Assert.Equal("jo", (string)values["20443"]);
-            using (var connection = new SqliteConnection((string)values["DatabaseConnection"]))
-            {
-                connection.Open();
-                var documents = ReadDocuments(connection);
-                Assert.Equal(new[] { "Object", "ChangeLogDto", "ViewTimeline" }, documents.Select(x => x.Key));
-                Assert.Equal("Dark", (string)JObject.Parse(documents[0].Value)["Theme"]);
-                Assert.Equal("Applications", (string)JObject.Parse(documents[2].Value)["TimelineKey"]);
-            }
+            var connectionString = (string)values["DatabaseConnection"];
+            Assert.Equal("Dark", (string)MigratorRun.ReadDocuments(connectionString, "Object").Single()["Theme"]);
+            Assert.Single(MigratorRun.ReadDocuments(connectionString, "ChangeLogDto"));
+            Assert.Equal("Applications", (string)MigratorRun.ReadDocuments(connectionString, "ViewTimeline").Single()["TimelineKey"]);
         }
 
         [Fact]
@@ -126,23 +121,6 @@ namespace Migrator.Tests
                 new Dictionary<int, string>(), new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase), new Dictionary<string, int>(),
                 new Dictionary<int, int>(), random, entityId, CancellationToken.None
             });
-        }
-
-        private static KeyValuePair<string, string>[] ReadDocuments(SqliteConnection connection)
-        {
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = "SELECT type, json FROM [documents] ORDER BY id";
-                using (var reader = command.ExecuteReader())
-                {
-                    var documents = new List<KeyValuePair<string, string>>();
-                    while (reader.Read())
-                    {
-                        documents.Add(new KeyValuePair<string, string>(reader.GetString(0), reader.GetString(1)));
-                    }
-                    return documents.ToArray();
-                }
-            }
         }
     }
 }
