@@ -85,7 +85,7 @@ internal partial class MigrationStartupService : IStartupService
             // records a key built from the timeline's version token.
             if (change.EntityType != EntityTypes.Activity)
             {
-                EntityKeys.Add(change.GetEntityKeyItem(Context.Timeline.GetVersionToken()));
+                EntityKeys.Add(CreateEntityKey(change, Context.Timeline.GetVersionToken()));
             }
         }
 

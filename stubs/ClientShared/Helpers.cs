@@ -2,7 +2,6 @@
 // the error reporter.
 using System;
 using System.Collections.Generic;
-using Finkit.ManicTime.Shared;
 
 namespace Finkit.ManicTime.Shared.Helpers
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Shared.Storage.Databases;
 using Shared.Storage.Sqlite;
 
 namespace Shared.Storage.Databases
@@ -66,28 +65,25 @@ namespace Shared.Storage.Databases.Sql
 
     public class ConnectionOptions
     {
-        private ConnectionOptions(string connectionString, string password, TimeSpan? timeout)
+        private ConnectionOptions(string connectionString, TimeSpan? timeout)
         {
             ConnectionString = connectionString;
-            Password = password;
             Timeout = timeout;
         }
 
         public string ConnectionString { get; }
 
         /// <summary>
-        /// Kept but not applied: the SQLite here has no encryption, so a password would stop the
-        /// database from opening.
-        /// </summary>
-        public string Password { get; }
-
-        /// <summary>
         /// How long a command waits for a locked database; null keeps SQLite's default.
         /// </summary>
         public TimeSpan? Timeout { get; }
 
+        /// <summary>
+        /// The password is not applied: the SQLite here has no encryption, so a password would stop
+        /// the database from opening.
+        /// </summary>
         public static ConnectionOptions Create(string connectionString, string password, TimeSpan? timeout) =>
-            new ConnectionOptions(connectionString, password, timeout);
+            new ConnectionOptions(connectionString, timeout);
     }
 
     public static class SqlDatabaseFactory

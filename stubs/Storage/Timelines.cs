@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines.Dto;
 using Shared.Storage.DocumentDb;
-using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
@@ -127,17 +126,6 @@ namespace Shared.Storage.Timelines.ChangeLogs
 
         [JsonIgnore]
         public bool IsActivity => EntityTypeId == EntityTypes.Activity;
-
-        /// <summary>
-        /// Null for entity types whose schema defines no key property.
-        /// </summary>
-        public EntityKeyItem GetEntityKeyItem(ChangeLogSchema schema)
-        {
-            var keyPropertyName = schema.EntityTypes[EntityTypeId].KeyPropertyName;
-            return keyPropertyName == null
-                ? null
-                : new EntityKeyItem(EntityTypeId, new EntityValueKey(EntityValues.GetValue(keyPropertyName)), new ChangeIndex(Timestamp), EntityId);
-        }
     }
 
     /// <summary>
@@ -148,8 +136,6 @@ namespace Shared.Storage.Timelines.ChangeLogs
         public string Key { get; set; }
 
         public string Name { get; set; }
-
-        public string ClientId { get; set; }
 
         public int BatchSize { get; set; }
 
@@ -320,8 +306,6 @@ namespace Shared.Storage.Databases.Sql.Timelines
         public ChangeLog ChangeLog { get; }
 
         public int Id { get; }
-
-        public string ClientId => ChangeLog.ClientId;
 
         public int BatchSize => ChangeLog.BatchSize;
     }

@@ -25,16 +25,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public SourceFolder(int folderId, int parentFolderId, string name, string description)
             : this(folderId, name, 0, null)
         {
-            ParentFolderId = parentFolderId;
-            Description = description;
         }
 
         public int FolderId { get; }
         public string DisplayName { get; }
         public int Color { get; }
         public string Key { get; }
-        public int ParentFolderId { get; }
-        public string Description { get; }
 
         public int Id => FolderId;
         public int SourceId => FolderId;

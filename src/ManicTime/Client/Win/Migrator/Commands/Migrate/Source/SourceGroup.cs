@@ -39,14 +39,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public SourceGroup(int groupId, int? originalGroupId, string folderName, string name, DateTime startTime, DateTime endTime, string folderDescription, string description, int? previousGroupId, int? nextGroupId)
             : this(groupId, name, 0, null, null, null, null, null, false, false)
         {
-            OriginalGroupId = originalGroupId;
-            FolderName = folderName;
-            StartTime = startTime;
-            EndTime = endTime;
-            FolderDescription = folderDescription;
-            Description = description;
-            PreviousGroupId = previousGroupId;
-            NextGroupId = nextGroupId;
         }
 
         public int GroupId { get; }
@@ -59,14 +51,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public string Key { get; }
         public bool DeleteWhenNotUsed { get; }
         public bool SkipColor { get; }
-        public int? OriginalGroupId { get; }
-        public string FolderName { get; }
-        public DateTime StartTime { get; }
-        public DateTime EndTime { get; }
-        public string FolderDescription { get; }
-        public string Description { get; }
-        public int? PreviousGroupId { get; }
-        public int? NextGroupId { get; }
 
         /// <summary>
         /// No query of the reader reads a group list of a group, so it stays null.
@@ -116,16 +100,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public SourceGroupList(int groupListId, int? parentGroupId, byte boxOrder, int[] groupIds)
             : this(groupListId, false, null, groupIds)
         {
-            ParentGroupId = parentGroupId;
-            BoxOrder = boxOrder;
         }
 
         public int GroupListId { get; }
         public bool DeleteWhenNotUsed { get; }
         public int? Color { get; }
         public int[] GroupIds { get; }
-        public int? ParentGroupId { get; }
-        public byte BoxOrder { get; }
 
         public int Id => GroupListId;
         public int[] GroupIDs => GroupIds;

@@ -29,12 +29,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             : this(id, null, name, 0, null, null, null, 0, null)
         {
             Description = description;
-            Type = type;
-            TimelineIcon = timelineIcon;
-            DataSourceId = dataSourceId;
-            DataSourceTypeId = dataSourceTypeId;
             ParentTimelineId = originalTimelineId;
-            IsReadonly = isReadonly;
         }
 
         /// <summary>
@@ -71,12 +66,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public string TextData { get; }
         public string Key { get; }
         public string Description { get; }
-        public int Type { get; }
-        public byte[] TimelineIcon { get; }
-        public int? DataSourceId { get; }
-        public int? DataSourceTypeId { get; }
         public int? ParentTimelineId { get; }
-        public bool IsReadonly { get; }
 
         /// <summary>
         /// No query of the reader reads a creation time, an archived or an enabled flag, so these

@@ -12,24 +12,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 
         public SourceServer(int id, string serverUrl, string username, string token, int loginMethod, string mtGoAccessToken, string mtGoAccessTokenExpiration, string mtGoRefreshToken)
         {
-            Id = id;
-            ServerUrl = serverUrl;
-            Username = username;
-            Token = token;
-            LoginMethod = loginMethod;
-            MtGoAccessToken = mtGoAccessToken;
-            MtGoAccessTokenExpiration = mtGoAccessTokenExpiration;
-            MtGoRefreshToken = mtGoRefreshToken;
         }
-
-        public int Id { get; }
-        public string ServerUrl { get; }
-        public string Username { get; }
-        public string Token { get; }
-        public int LoginMethod { get; }
-        public string MtGoAccessToken { get; }
-        public string MtGoAccessTokenExpiration { get; }
-        public string MtGoRefreshToken { get; }
 
         public string Guid { get; set; }
         public string PublicHost { get; set; }

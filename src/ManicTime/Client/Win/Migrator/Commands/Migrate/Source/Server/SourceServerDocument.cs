@@ -16,19 +16,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 
         public SourceServerDocument(int serverId, int instancedDocumentTypeId, string instanceDocumentJson, int version, string guid, string lastSubscribed)
         {
-            ServerId = serverId;
-            InstanceDocumentTypeId = instancedDocumentTypeId;
-            InstanceDocumentJson = instanceDocumentJson;
-            Version = version;
             Guid = guid;
-            LastSubscribed = lastSubscribed;
         }
-
-        public int ServerId { get; }
-        public int InstanceDocumentTypeId { get; }
-        public string InstanceDocumentJson { get; }
-        public int Version { get; }
-        public string LastSubscribed { get; }
 
         public int Id { get; set; }
         public int RowVersion { get; set; }

@@ -14,24 +14,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         public SourceTimelineShare(int id, string guid, string timelineGuid, string fromDateTime, string toDateTime, string name, string user, string timeCreated, bool isActive)
         {
             Id = id;
-            Guid = guid;
-            TimelineGuid = timelineGuid;
-            FromDateTime = fromDateTime;
-            ToDateTime = toDateTime;
-            Name = name;
-            User = user;
-            TimeCreated = timeCreated;
-            IsActive = isActive;
         }
-
-        public string Guid { get; }
-        public string TimelineGuid { get; }
-        public string FromDateTime { get; }
-        public string ToDateTime { get; }
-        public string Name { get; }
-        public string User { get; }
-        public string TimeCreated { get; }
-        public bool IsActive { get; }
 
         public int Id { get; set; }
         public int UserInfoFileId { get; set; }

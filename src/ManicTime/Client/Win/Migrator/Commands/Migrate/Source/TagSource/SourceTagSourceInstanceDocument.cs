@@ -20,8 +20,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         {
             JsonConvert.PopulateObject(json, this);
             Id = id;
-            Json = json;
-            Version = version;
         }
 
         public string ServiceProviderId { get; set; }
@@ -46,8 +44,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         public DateTime DateTimeModified { get; set; }
         public string TagSourceGuid { get; set; }
         public bool IsUpdateEnabled { get; set; }
-        public string Json { get; }
-        public int Version { get; }
 
         public int TagSourceInstanceId => Id;
 

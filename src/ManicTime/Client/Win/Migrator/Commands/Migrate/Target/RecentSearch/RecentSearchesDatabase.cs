@@ -8,8 +8,7 @@ using Shared.Storage.DocumentDb;
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch
 {
     /// <summary>
-    /// Stores the recent searches in the document database passed to the constructor, which is
-    /// configured here.
+    /// Stores the recent searches in the document database passed to the constructor.
     /// </summary>
     public class RecentSearchesDatabase
     {
@@ -18,7 +17,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch
         public RecentSearchesDatabase(DocumentDatabase documentDatabase)
         {
             _documentDatabase = documentDatabase;
-            _documentDatabase.Configure(DocumentConfiguration.Create<RecentSearches>());
         }
 
         public async Task SaveAsync(RecentSearches recentSearches, CancellationToken cancellationToken)
