@@ -17,11 +17,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public int? GetSettingValue(string name, CancellationToken cancellationToken)
         {
+            return GetSettingValue<int?>(name, cancellationToken);
+        }
+
+        private T GetSettingValue<T>(string name, CancellationToken cancellationToken)
+        {
             using (var connection = OpenConnection(cancellationToken))
             {
                 // language=sql
                 var sql = "SELECT [Value] FROM [ApplicationSettings] WHERE [Name] = @Name";
-                return connection.ExecuteScalar<int?>(sql, new KeyValuePair<string, object>("Name", name));
+                return connection.ExecuteScalar<T>(sql, new KeyValuePair<string, object>("Name", name));
             }
         }
 
@@ -33,22 +38,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public Tuple<int?, SettingsServerDto[]> GetServerSettings(string settingName, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
-            using (var connection = OpenConnection(cancellationToken))
-            {
-                // language=sql
-                var sql = "SELECT [Value] FROM [ApplicationSettings] WHERE [Name] = @Name";
-                var json = connection.ExecuteScalar<string>(sql, new KeyValuePair<string, object>("Name", settingName));
-                var settings = json == null ? new JObject() : JObject.Parse(json);
-                var servers = (settings["Servers"] ?? new JArray())
-                    .Where(x => migrationInfo.SourceServerIdToTargetServerIdMap.ContainsKey((int)x["ServerId"]))
-                    .Select(x => new SettingsServerDto
-                    {
-                        ServerId = migrationInfo.SourceServerIdToTargetServerIdMap[(int)x["ServerId"]],
-                        Enabled = (bool?)x["Enabled"] == true
-                    })
-                    .ToArray();
-                return Tuple.Create((int?)settings["DefaultDisplayFromDate"], servers);
-            }
+            var json = GetSettingValue<string>(settingName, cancellationToken);
+            var settings = json == null ? new JObject() : JObject.Parse(json);
+            var servers = (settings["Servers"] ?? new JArray())
+                .Where(x => migrationInfo.SourceServerIdToTargetServerIdMap.ContainsKey((int)x["ServerId"]))
+                .Select(x => new SettingsServerDto
+                {
+                    ServerId = migrationInfo.SourceServerIdToTargetServerIdMap[(int)x["ServerId"]],
+                    Enabled = (bool?)x["Enabled"] == true
+                })
+                .ToArray();
+            return Tuple.Create((int?)settings["DefaultDisplayFromDate"], servers);
         }
 
         // The parts open their connection under several names; each is the one that
