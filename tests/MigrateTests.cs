@@ -21,7 +21,9 @@ namespace Migrator.Tests
             Assert.Contains("Your database successfully upgraded", run.Output);
             Assert.False(File.Exists(oldDatabase));
             var coreDatabase = $"Data Source={Path.Combine(folder, "ManicTimeCore.db")}";
-            Assert.Equal("Applications", (string)MigratorRun.ReadDocuments(coreDatabase, "ViewTimeline").Single()["TimelineKey"]);
+            var viewTimeline = MigratorRun.ReadDocuments(coreDatabase, "ViewTimeline").Single();
+            Assert.Equal("Applications", (string)viewTimeline["TimelineKey"]);
+            Assert.Equal("Applications", (string)viewTimeline["ContentType"]);
         }
 
         [Fact]

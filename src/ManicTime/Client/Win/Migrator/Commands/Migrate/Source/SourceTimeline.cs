@@ -34,10 +34,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         /// <summary>
         /// A row of the Timelines table as GetTimelines reads it; the parameters are named as its
-        /// columns.
+        /// columns. The timeline's key is its schema.
         /// </summary>
         public SourceTimeline(int id, string key, string name, int position)
-            : this(id, null, name, position, null, null, null, 0, null)
+            : this(id, key, name, position, null, null, null, 0, null)
         {
             Key = key;
         }
