@@ -42,9 +42,9 @@ partial class MigrationStartupService : IStartupService
                 return;
             }
             UploadToServerSettings(migrationInfo, sourceDefaultDisplayFromDate);
-            // Throws when the list is non-empty but no entry is enabled; the upload call above has
-            // already run by then.
-            var firstSourceServerSettings = sourceServerSettings.First(x => x.Enabled);
+            // With no entry enabled there is no first server: the auto tag rule takes none and the
+            // rest holds every server.
+            var firstSourceServerSettings = sourceServerSettings.FirstOrDefault(x => x.Enabled);
             // Except compares entries by their own equality and also drops duplicates from the
             // remaining entries, so the rest holds each other server once.
             SettingsServerDto[] sourceServerSettingsWithoutFirst = sourceServerSettings.Except(new SettingsServerDto[1] { firstSourceServerSettings }).ToArray();

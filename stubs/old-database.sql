@@ -110,7 +110,7 @@ CREATE TABLE [StatisticsGroups] (
 );
 
 -- Saved timesheet views. One part reads the columns, the other the JSON in [Json]; it reads rows
--- whose [Label] starts with '_document_' as tag source documents ([Label], [Data] as UTF-8).
+-- whose [Label] starts with '_document_' as tag source documents ([Json], [Data] as UTF-8).
 CREATE TABLE [Timesheets] (
     [Timelines] ntext,
     [Start] datetime,

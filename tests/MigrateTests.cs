@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using Xunit;
 
 namespace Migrator.Tests
@@ -12,6 +13,8 @@ namespace Migrator.Tests
             var folder = MigratorRun.CreateFolder();
             var oldDatabase = Path.Combine(folder, "Magnoise");
             MigratorRun.CreateOldDatabase(oldDatabase, "INSERT INTO [Timelines] ([Id], [Key], [Name], [Position]) VALUES (1, 'Applications', 'Apps', 1);");
+            // A new core database left in the old data folder by an earlier run is replaced.
+            File.WriteAllText(Path.Combine(folder, "ManicTimeCore.db"), "earlier");
             var settings = MigratorRun.WriteSettings(folder, folder, Path.Combine(folder, "new"));
 
             var run = MigratorRun.Start(settings, "migrate");
@@ -24,6 +27,14 @@ namespace Migrator.Tests
             var viewTimeline = MigratorRun.ReadDocuments(coreDatabase, "ViewTimeline").Single();
             Assert.Equal("Applications", (string)viewTimeline["TimelineKey"]);
             Assert.Equal("Applications", (string)viewTimeline["ContentType"]);
+        }
+
+        [Fact]
+        public void AStepWithNothingToDoReportsItsProgress()
+        {
+            var reporter = new ProgressReport().GetReporter(0, 40);
+
+            Assert.Null(Record.Exception(() => reporter(0)));
         }
 
         [Fact]

@@ -36,7 +36,8 @@ INSERT INTO [TagSourceInstanceCacheDocuments] VALUES
 INSERT INTO [Timelines] ([Id], [Key], [Name], [Position]) VALUES (1, 'k1', 'Computer usage', 1);
 INSERT INTO [Timesheets] ([Label], [Json]) VALUES (NULL,
     '{""Name"":""Weekly"",""DateRangeViewSave"":{""DateRangeType"":2,""From"":-7,""To"":0},""ColumnsViewSave"":{""ColumnTypes"":[1,2]},
-      ""TimelineSelectViewSave"":{""SelectedTimelines"":[""k1"",""gone""]},""RoundViewSave"":{""EnableRounding"":true,""RoundingPrecision"":15}}');
+      ""TimelineSelectViewSave"":{""SelectedTimelines"":[""k1"",""gone""]},""RoundViewSave"":{""EnableRounding"":true,""RoundingPrecision"":15}}'),
+    ('_document_1', '{""PluginKey"":""CsvTagSource"",""Name"":""Kept in timesheets""}');
 INSERT INTO [StatisticsGroups] ([Name], [IsExpanded]) VALUES ('Work', 1);
 INSERT INTO [Statistics] ([Name], [Plugin], [Interval], [Period], [PeriodType], [GroupName], [ViewStyle], [Position], [Selections], [IsTop]) VALUES
     ('Top apps', 'Apps', 10, 1, 2, 'Work', 3, 2, 'Applications', 1), ('By tag', 'Tags', 0, 1, 2, 'Work', 1, 1, 'Tags,Billable', 0);
@@ -103,14 +104,15 @@ INSERT INTO [FreshBooksDailyTimeEntryPerProject] ([Json], [Id]) VALUES ('{""Date
         }
 
         [Fact]
-        public void ServerSettingsWithNoEnabledServerStopTheRunAfterTheUpload()
+        public void ServerSettingsWithNoEnabledServerGiveTheAutoTagRuleNoServerAndKeepEveryServer()
         {
             var migration = Migrate(Servers + ServerSettings.Replace("\"Enabled\":true", "\"Enabled\":false"));
 
-            Assert.Equal(1, migration.Run.ExitCode);
-            Assert.Contains("Sequence contains no matching element", migration.Run.Output + migration.Run.Error);
+            Assert.Equal(0, migration.Run.ExitCode);
             Assert.Equal(3, (int)migration.Settings["Values"]["DefaultDisplayFromDate.Server"]);
-            Assert.Empty(migration.Documents("SettingsDocument"));
+            var settings = migration.Documents("SettingsDocument").Single()["Values"];
+            Assert.Equal(JTokenType.Null, settings["AutoTagRule.Server"].Type);
+            Assert.Equal(new[] { "server-one", "server-two" }, settings["DefaultDisplayFromDate.Server"].Select(x => (string)x["ServerId"]));
         }
 
         [Fact]

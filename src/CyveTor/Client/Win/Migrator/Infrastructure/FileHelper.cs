@@ -12,7 +12,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
             bool overwrite, Action<long> progress, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            using (var source = new FileStream(sourceFileName, FileMode.Open))
+            using (var source = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // Without overwrite, CreateNew throws if the destination already exists rather

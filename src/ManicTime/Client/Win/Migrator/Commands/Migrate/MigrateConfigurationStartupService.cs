@@ -118,7 +118,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
                 var appSettingsSnapshot = appSettings.GetSnapshot();
 
                 MigratorConsoleWriter.Write(new ConsoleEntry.Information("Finishing migration..."));
-                File.Copy(destCorePath, sourceCorePath);
+                File.Copy(destCorePath, sourceCorePath, true);
 
                 var isDefaultDatabase = string.IsNullOrEmpty((string)appSettingsSnapshot.Get("DatabaseConnectionSknsdkfnsdfsdf"));
 

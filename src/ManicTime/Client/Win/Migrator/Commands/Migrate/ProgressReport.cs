@@ -21,10 +21,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
 			// Progress is clamped to 0..totalValue and then scaled to this sub-task's share. For
 			// example, with totalValue 200, totalPct 40 and progressValue 50, the sub-task
-			// contributes 10.
+			// contributes 10. A sub-task with a total of zero has nothing to do and contributes its
+			// whole share.
 			return (progressValue) =>
 			{
-				s.Percent = Math.Max(Math.Min(progressValue, totalValue), 0) * totalPct / totalValue;
+				s.Percent = totalValue == 0 ? totalPct : Math.Max(Math.Min(progressValue, totalValue), 0) * totalPct / totalValue;
 
 				ReportProgress(Convert.ToInt32(_subs.Sum(x => x.Percent)));
 			};

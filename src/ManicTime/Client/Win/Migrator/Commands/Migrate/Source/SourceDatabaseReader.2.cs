@@ -118,17 +118,18 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 cancellationToken.ThrowIfCancellationRequested();
                 
                 // Each cast is exact: a column holding a different type throws
-                // InvalidCastException, and a database NULL arrives as DBNull, which fails even
-                // the nullable casts such as int? and the reference casts such as string.
+                // InvalidCastException, and a database NULL arrives as DBNull, which fails the casts
+                // such as string. The data source columns, NULL for a timeline without a data
+                // source, are read with as, so DBNull gives null.
                 yield return new SourceTimeline(
                     id: (int)reader[SourceTimeline.Columns.Id],
                     name: (string)reader[SourceTimeline.Columns.Name],
                     description: (string)reader[SourceTimeline.Columns.Description],
                     type: (int)reader[SourceTimeline.Columns.Type],
                     timelineIcon: (byte[])reader[SourceTimeline.Columns.TimelineIcon],
-                    dataSourceId: (int?)reader[SourceTimeline.Columns.DataSourceId],
-                    dataSourceTypeId: (int?)reader[SourceTimeline.Columns.DataSourceTypeId],
-                    originalTimelineId: (int?)reader[SourceTimeline.Columns.OriginalTimelineId],
+                    dataSourceId: reader[SourceTimeline.Columns.DataSourceId] as int?,
+                    dataSourceTypeId: reader[SourceTimeline.Columns.DataSourceTypeId] as int?,
+                    originalTimelineId: reader[SourceTimeline.Columns.OriginalTimelineId] as int?,
                     isReadonly: (bool)reader[SourceTimeline.Columns.IsReadonly]);
             }
         }

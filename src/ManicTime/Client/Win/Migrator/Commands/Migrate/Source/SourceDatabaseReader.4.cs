@@ -35,13 +35,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source {
 
                     foreach (var row in SqlCeExecutor.ExecuteSql(sqlCeConnection, groupListsSql)) {
                         cancellationToken.ThrowIfCancellationRequested();
-                        // A list with no rows in tblGroup has no key in the lookup, so the indexer
-                        // throws for it.
+                        // A list with no rows in tblGroup has no key in the lookup and holds no
+                        // groups.
                         yield return new SourceGroupList(
                             SqlCeExecutor.GetFieldValue<int>(row[0]),
                             SqlCeExecutor.GetFieldValue<int?>(row[1]),
                             SqlCeExecutor.GetFieldValue<byte>(row[2]),
-                            groupListLookup[SqlCeExecutor.GetFieldValue<int>(row[0])]);
+                            groupListLookup.TryGetValue(SqlCeExecutor.GetFieldValue<int>(row[0]), out var listGroupIds) ? listGroupIds : new int[0]);
                     }
                 }
             }

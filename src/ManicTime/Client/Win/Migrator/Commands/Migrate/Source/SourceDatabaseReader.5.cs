@@ -100,7 +100,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 				var sql = @"SELECT
 				StartTime,
 				EndTime,
-				Group,
+				[Group],
 				TotalSeconds
 			FROM(SELECT StartTime, EndTime, [Group.Value] as [Group], (EndTime-StartTime) * 86400.0 as TotalSeconds FROM GroupsValue
 			UNION
@@ -116,8 +116,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 						cancellationToken.ThrowIfCancellationRequested();
 						yield return new SourceDbTopStatistics
 						{
-							StartTime = (DateTime)data[0],
-							EndTime = (DateTime)data[1],
+							// The times are numeric day values, OLE Automation dates.
+							StartTime = DateTime.FromOADate((double)data[0]),
+							EndTime = DateTime.FromOADate((double)data[1]),
 							Group = (string)data[2],
 							TotalSeconds = (double)data[3]
 						};

@@ -25,10 +25,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using(OperationScope.Begin(nameof(GetTimeSheets)))
             using(var connection = OpenReadConnection(cancellationToken))
             {
-                // The explicit NULL test is needed because LABEL <> '_document_' is unknown for
-                // NULL labels, which would otherwise drop unlabelled timesheets. Rows labelled
-                // exactly '_document_' are excluded here.
-                foreach(var row in connection.ExecuteReader("SELECT JSON, DATA FROM TIMESHEETS WHERE LABEL IS NULL OR LABEL <> '_document_'"))
+                // The explicit NULL test is needed because LABEL NOT LIKE '_document_%' is unknown
+                // for NULL labels, which would otherwise drop unlabelled timesheets. The rows that
+                // GetTagSourceInstanceDocumentsFromTimesheets reads are excluded here.
+                foreach(var row in connection.ExecuteReader("SELECT JSON, DATA FROM TIMESHEETS WHERE LABEL IS NULL OR LABEL NOT LIKE '_document_%'"))
                 {
                     var dto = JsonConvert.DeserializeObject<SourceTimeSheet>(row[0].AsString(), JsonSettings.Default);
                     yield return dto;
@@ -62,7 +62,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // These rows share the TIMESHEETS table with ordinary timesheets and are told
                 // apart only by their label.
-                foreach(var row in connection.ExecuteReader("SELECT LABEL, DATA FROM TIMESHEETS WHERE LABEL LIKE '_document_%'"))
+                foreach(var row in connection.ExecuteReader("SELECT JSON, DATA FROM TIMESHEETS WHERE LABEL LIKE '_document_%'"))
                 {
                     var dto = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(row[0].AsString(), JsonSettings.Default);
                     // The document body comes from the DATA column, decoded as UTF-8, and

@@ -31,7 +31,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     // each entry must already be a valid literal after SanitizeName. An empty
                     // folderNames array yields "IN ()", which is not valid SQL, so callers must
                     // pass at least one entry.
-                    string sqlQuery = $"SELECT FolderID, ParentFolderID, Name, Description FROM Folders WHERE FolderID IN ({idList})";
+                    string sqlQuery = $"SELECT FolderID, ParentFolderID, Name, Description FROM Folders WHERE Name IN ({idList})";
 
                     foreach (object[] queryCells in sqlConnection.ExecuteCursorQuery(sqlQuery))
                     {
