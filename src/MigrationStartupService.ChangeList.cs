@@ -159,9 +159,9 @@ partial class MigrationStartupService : IStartupService
 	    return null;
 	}
 
-    private static string SerializeValue(object str)
+    private static string GetShortTypeName(object value)
     {
-        return str.GetType().ToShortString();
+        return value.GetType().ToShortString();
     }
 
     private static IEnumerable<SourceTimeline> OrderTimelines(IEnumerable<SourceTimeline> timelines)

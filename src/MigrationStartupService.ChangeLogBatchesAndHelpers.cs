@@ -16,7 +16,7 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 	public async Task<Tuple<int, int>> MigrateChangeLog(int initialOffset, ConcurrentQueue<Change> changeLog, int batchSize, bool isDraining, IDatabaseTransaction transaction, string targetKey, CancellationToken cancel)
 	{
 		int offset = initialOffset;
-		List<Change[]> temp = new List<Change[]>();
+		List<Change[]> dequeuedBatches = new List<Change[]>();
 		int totalCount = 0;
 
 		// When not draining, only full batches are taken and any remainder smaller than batchSize
@@ -26,12 +26,12 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 		// batches.
 		while (changeLog.Count >= (isDraining ? 1 : batchSize))
 		{
-			temp.Add(changeLog.DequeueRange(changeLog.Count >= batchSize ? batchSize : 1).ToArray());
+			dequeuedBatches.Add(changeLog.DequeueRange(changeLog.Count >= batchSize ? batchSize : 1).ToArray());
 		}
 
 		// Serialization runs in parallel, so the results are re-sorted by dequeue index to keep
 		// the writes in queue order.
-		var batches = temp
+		var batches = dequeuedBatches
 			.Select((changes, index) => new { Index = index, Changes = changes })
 			.AsParallel()
 			.Select(x => new
@@ -60,7 +60,7 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 
 	internal sealed partial class SourceGroupIndex
 	{
-		internal bool AllGroupsNamed(string name)
+		internal bool NoGroupNamed(string name)
 		{
 			return GroupsById.Values.All(x => x.Name != name);
 		}
@@ -75,7 +75,7 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 	{
 		public Dictionary<int, int> Ids;
 
-		internal bool ContainsId(int id)
+		internal bool LacksId(int id)
 		{
 			return !Ids.ContainsKey(id);
 		}
@@ -101,7 +101,7 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 		public Dictionary<int, int> ProjectIds;
 		public Dictionary<int, SourceFolder> FoldersById;
 
-		internal bool ContainsServerId(int id)
+		internal bool LacksServerId(int id)
 		{
 			return !ServerIds.ContainsKey(id);
 		}
@@ -111,12 +111,12 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 			GroupListsById.Add(groupList.Id, groupList);
 		}
 
-		internal bool ContainsGroupListId(int id)
+		internal bool LacksGroupListId(int id)
 		{
 			return !GroupListsById.ContainsKey(id);
 		}
 
-		internal bool ContainsTimelineId(int id)
+		internal bool LacksTimelineId(int id)
 		{
 			return !TimelineIds.ContainsKey(id);
 		}
@@ -126,12 +126,12 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 			GroupsById.Add(group.Id, group);
 		}
 
-		internal bool ContainsGroupId(int id)
+		internal bool LacksGroupId(int id)
 		{
 			return !GroupsById.ContainsKey(id);
 		}
 
-		internal bool ContainsProjectId(int id)
+		internal bool LacksProjectId(int id)
 		{
 			return !ProjectIds.ContainsKey(id);
 		}
@@ -141,7 +141,7 @@ internal partial class MigrationStartupService : Finkit.ManicTime.Shared.Startup
 			FoldersById.Add(folder.Id, folder);
 		}
 
-		internal bool ContainsFolderId(int id)
+		internal bool LacksFolderId(int id)
 		{
 			return !FoldersById.ContainsKey(id);
 		}

@@ -51,7 +51,7 @@ internal partial class MigrationStartupService : IStartupService
             return string.Equals(timeline.TimelineKey, "") ? 0 : 1;
         }
 
-        internal int IsTimelineEligible(SourceTimeline timeline)
+        internal int GetSchemaPriority(SourceTimeline timeline)
         {
             // Returns 0 for the application schema and 1 otherwise, as an ordering key rather than
             // a bool.

@@ -67,7 +67,7 @@ internal partial class MigrationStartupService : IStartupService
             changeContext.EntityKeys = new List<EntityKeyItem>();
             Action<Change> changeAction = changeContext.QueueChange;
 
-            var entityChanges = ReadDocumnetsForTargetTimelineReadWrite(sourceTimeline.SchemaName, timeline.GetVersionToken(), entityIdMap, activityIdMap, nameMap, keyIndex, cancellationToken);
+            var entityChanges = ReadDocumentsForTargetTimelineReadWrite(sourceTimeline.SchemaName, timeline.GetVersionToken(), entityIdMap, activityIdMap, nameMap, keyIndex, cancellationToken);
 
             RandomSequence randomSequence = entityChanges.FirstOrDefault()?.Sequence;
             RandomSequence secondRandomSequence = entityChanges.LastOrDefault()?.Sequence;

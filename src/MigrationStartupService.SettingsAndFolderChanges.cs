@@ -33,7 +33,7 @@ partial class MigrationStartupService : IStartupService
     {
         using (MeasureTime("MigrateServerSettings"))
         {
-            Tuple<int?, SettingsServerDto[]> serverSettings = sourceDatabaseReader.GetServerSettings(blq, migrationInfo, cancellationToken);
+            Tuple<int?, SettingsServerDto[]> serverSettings = sourceDatabaseReader.GetServerSettings(ServerSettingsName, migrationInfo, cancellationToken);
             int? sourceDefaultDisplayFromDate = serverSettings.Item1;
             SettingsServerDto[] sourceServerSettings = serverSettings.Item2;
             // No server entries means nothing is uploaded and the target settings stay unchanged.
@@ -53,9 +53,9 @@ partial class MigrationStartupService : IStartupService
         }
     }
 
-    private Change[] ReadDocumnetsForTargetTimelineReadWrite(string timelineRootPath, ChangeLogSchema changeLogSchema, Dictionary<int, int> mapAppIdDictionary, Dictionary<int, int> mapProjectIdDictionary, Dictionary<int, string> sourceIdToCategoryDictinary, Dictionary<string, int> categoryNameDictionary, CancellationToken cancellationToken)
+    private Change[] ReadDocumentsForTargetTimelineReadWrite(string timelineRootPath, ChangeLogSchema changeLogSchema, Dictionary<int, int> mapAppIdDictionary, Dictionary<int, int> mapProjectIdDictionary, Dictionary<int, string> sourceIdToCategoryDictionary, Dictionary<string, int> categoryNameDictionary, CancellationToken cancellationToken)
     {
-        using (MeasureTime("ReadDocumnetsForTargetTimelineReadWrite"))
+        using (MeasureTime("ReadDocumentsForTargetTimelineReadWrite"))
         {
             if (StringUtilities.CompareIgnoringCase(timelineRootPath, ChangeLogSchemas.Document.RootPath))
             {
@@ -121,7 +121,7 @@ partial class MigrationStartupService : IStartupService
                 // sharing one sequence and order counter.
                 foreach (var group in computerUsageGroupKeys.Select(x => groups[ComputerUsageKeys.GetGroupSourceIdFromKeyHash(x)]))
                 {
-                    AppendGroupChange(timelineRootPath, changeLogSchema, group.SourceId, mapAppIdDictionary, mapProjectIdDictionary, sourceIdToCategoryDictinary, groups, folders, timelineCommands, categoryNameDictionary, ref commandSequenceNo, ref commandOrder);
+                    AppendGroupChange(timelineRootPath, changeLogSchema, group.SourceId, mapAppIdDictionary, mapProjectIdDictionary, sourceIdToCategoryDictionary, groups, folders, timelineCommands, categoryNameDictionary, ref commandSequenceNo, ref commandOrder);
                 }
 
                 return timelineCommands.ToArray();

@@ -18,7 +18,7 @@ internal partial class MigrationStartupService : IStartupService
 		await StoreMigrationInfoAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 		await MigrateTimelinesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 		await MigrateTimesheetsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
-		await MigratePendingAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+		await MigrateOtherItemsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
 		MigrationResult.Completed = true;
 		ConsoleEntry.Finish(true);

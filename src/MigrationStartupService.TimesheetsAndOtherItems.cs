@@ -22,7 +22,7 @@ partial class MigrationStartupService : IStartupService
     /// The old setting that holds the server settings is named as the new one that keeps the
     /// servers' default display date.
     /// </summary>
-    private static string blq => DefaultDisplayFromDateSetting.ServerItemKey;
+    private static string ServerSettingsName => DefaultDisplayFromDateSetting.ServerItemKey;
 
     /// <summary>
     /// Each saved timesheet view becomes one view of the new storage; its timelines are those of
@@ -68,7 +68,7 @@ partial class MigrationStartupService : IStartupService
     /// all four of their steps), the last active tags, recent searches, QuickBooks export settings,
     /// then the tag sources with their caches.
     /// </summary>
-    private async Task MigratePendingAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
+    private async Task MigrateOtherItemsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
         await MigrateStatisticsAsync(cancellationToken).ConfigureAwait(false);
 
@@ -221,7 +221,7 @@ partial class MigrationStartupService : IStartupService
 
         using (var settingsUpdater = globalAppSettings.CreateUpdaterAsync(CancellationToken.None).GetAwaiter().GetResult())
         {
-            settingsUpdater.SetValue(blq, defaultDisplayFromDate.Value);
+            settingsUpdater.SetValue(ServerSettingsName, defaultDisplayFromDate.Value);
             settingsUpdater.SaveAsync(CancellationToken.None).GetAwaiter().GetResult();
         }
     }

@@ -51,7 +51,7 @@ namespace ManicTime.Client.Win.Migrator
 			}
 			else
 			{
-				Tracer.Error(string.Concat(Constants.Initializing, _commandLineParserResult.Action));
+				Tracer.Error(string.Concat(Constants.UnknownAction, _commandLineParserResult.Action));
 				return 1;
 			}
 

@@ -57,7 +57,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
 		{
 			if (_isConfigured)
 			{
-				throw new InvalidOperationException(Constants.ApplicationConfiguratorGetAssembliesCall);
+				throw new InvalidOperationException(Constants.ApplicationConfiguratorAlreadyConfigured);
 			}
 			IContainer container = null;
 			ContainerBuilder containerBuilder = new ContainerBuilder();

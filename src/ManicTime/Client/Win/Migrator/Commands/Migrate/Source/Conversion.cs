@@ -62,7 +62,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public static long? Convert(object value) => NullableConverter.Convert(value, null);
     }
 
-    public static class StatusConverter
+    public static class DateTimeConverter
     {
         public static DateTime Convert(object value) => value.ToDateTime();
     }

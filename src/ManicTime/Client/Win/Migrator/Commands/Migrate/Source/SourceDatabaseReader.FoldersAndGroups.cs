@@ -16,7 +16,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public IEnumerable<SourceFolder> EnumerateSourceFolders(string[] folderNames, CancellationToken cancellation)
         {
             // Enumerate
-            using (IDisposable requestingIndication = BussyIndicator?.RequestIndication(typeof(SourceDatabaseReader)))
+            using (BusyIndicator?.RequestIndication(typeof(SourceDatabaseReader)))
             {
                 // This is an iterator, so nothing here runs until the caller starts enumerating.
                 // This check therefore fires on the first MoveNext, not when the method is called.
@@ -57,7 +57,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         {
             // The indicator request spans the entire enumeration and is released when the caller
             // disposes the enumerator.
-            using (IDisposable requestingIndication = BussyIndicator?.RequestIndication(typeof(SourceDatabaseReader)))
+            using (BusyIndicator?.RequestIndication(typeof(SourceDatabaseReader)))
             {
                 cancellation.ThrowIfCancellationRequested();
                 using (SqlCeConnection sqlConnection = sqlCompactDatabase.GetOpenedSqlCeConnection(cancellation))
@@ -102,7 +102,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceGroup> EnumerateSourceGroupsByGroupIds(int[] groupIds, CancellationToken cancellation)
         {
-            using (IDisposable requestingIndication = BussyIndicator?.RequestIndication(typeof(SourceDatabaseReader)))
+            using (BusyIndicator?.RequestIndication(typeof(SourceDatabaseReader)))
             {
                 cancellation.ThrowIfCancellationRequested();
                 using (SqlCeConnection sqlConnection = sqlCompactDatabase.GetOpenedSqlCeConnection(cancellation))

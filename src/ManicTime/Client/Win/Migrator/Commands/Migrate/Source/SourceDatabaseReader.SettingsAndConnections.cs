@@ -71,7 +71,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// The busy indication around a read is the timing scope that the other parts open.
         /// </summary>
-        private SourceDatabaseReader BussyIndicator => this;
+        private SourceDatabaseReader BusyIndicator => this;
 
         private IDisposable RequestIndication(Type requester) => ScopeFactory.Begin(requester.Name, null);
 

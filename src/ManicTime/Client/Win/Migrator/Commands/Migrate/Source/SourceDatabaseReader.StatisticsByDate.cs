@@ -42,9 +42,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         item.IsTag = ValueConverter.Convert(row[2]);
                         item.DurationTicks = ValueConverter.Convert(row[3]);
                         item.StartInclusive = ValueConverter.Convert(row[4]);
-                        item.Start = StatusConverter.Convert(row[5]);
+                        item.Start = DateTimeConverter.Convert(row[5]);
                         item.EndExclusive = ValueConverter.Convert(row[6]);
-                        item.End = StatusConverter.Convert(row[7]);
+                        item.End = DateTimeConverter.Convert(row[7]);
                         yield return item;
                     }
                 }
@@ -85,9 +85,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         // DurationTicks is nullable here, unlike in the group query.
                         item.DurationTicks = NullableColumn.Convert(row[3]);
                         item.StartInclusive = ValueConverter.Convert(row[4]);
-                        item.Start = StatusConverter.Convert(row[5]);
+                        item.Start = DateTimeConverter.Convert(row[5]);
                         item.EndExclusive = ValueConverter.Convert(row[6]);
-                        item.End = StatusConverter.Convert(row[7]);
+                        item.End = DateTimeConverter.Convert(row[7]);
                         // Null when the statistic belongs to no group.
                         item.GroupStatisticsId = NullableConverter.Convert(row[8], null);
                         yield return item;

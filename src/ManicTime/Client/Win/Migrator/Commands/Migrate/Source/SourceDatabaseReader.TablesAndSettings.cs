@@ -139,11 +139,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceTagSourceInstanceDocument> GetTagSourceInstanceDocuments(CancellationToken cancellationToken)
         {
-            const string timelineSql = "SELECT * FROM [TagSourceInstanceDocuments]";
+            const string sql = "SELECT * FROM [TagSourceInstanceDocuments]";
             
             using var _ = Logger.TimeOperation(LogSource.Source);
             using var connection = OpenConnection(cancellationToken);
-            using var reader = connection.ExecuteReader(timelineSql);
+            using var reader = connection.ExecuteReader(sql);
             
             while (reader.Read())
             {
@@ -162,11 +162,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceTagSourceInstanceCacheDocument> GetTagSourceInstanceCacheDocuments(CancellationToken cancellationToken)
         {
-            const string timelineSql = "SELECT * FROM [TagSourceInstanceCacheDocuments]";
+            const string sql = "SELECT * FROM [TagSourceInstanceCacheDocuments]";
             
             using var _ = Logger.TimeOperation(LogSource.Source);
             using var connection = OpenConnection(cancellationToken);
-            using var reader = connection.ExecuteReader(timelineSql);
+            using var reader = connection.ExecuteReader(sql);
             
             while (reader.Read())
             {
@@ -214,11 +214,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceServerDocument> GetServerDocuments(CancellationToken cancellationToken)
         {
-            const string timelineSql = "SELECT * FROM [ServerDocuments]";
+            const string sql = "SELECT * FROM [ServerDocuments]";
             
             using var _ = Logger.TimeOperation(LogSource.Source);
             using var connection = OpenConnection(cancellationToken);
-            using var reader = connection.ExecuteReader(timelineSql);
+            using var reader = connection.ExecuteReader(sql);
             
             while (reader.Read())
             {
@@ -267,11 +267,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
           /// </summary>
           public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> GetFreshBooksDailyTimeEntryPerProjectDocuments(CancellationToken cancellationToken)
         {
-            const string timelineSql = "SELECT * FROM [FreshBooksDailyTimeEntryPerProject]";
+            const string sql = "SELECT * FROM [FreshBooksDailyTimeEntryPerProject]";
             
             using var _ = Logger.TimeOperation(LogSource.Source);
             using var connection = OpenConnection(cancellationToken);
-            using var reader = connection.ExecuteReader(timelineSql);
+            using var reader = connection.ExecuteReader(sql);
             
             while (reader.Read())
             {

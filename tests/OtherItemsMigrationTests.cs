@@ -10,7 +10,7 @@ namespace Migrator.Tests
     /// The timesheets and the user's other items, migrated through the start and read back from
     /// the new core database and the settings file.
     /// </summary>
-    public class PendingMigrationTests
+    public class OtherItemsMigrationTests
     {
         // Two servers: the first by id is the primary one.
         private const string Servers = @"
