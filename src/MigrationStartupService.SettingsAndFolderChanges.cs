@@ -25,7 +25,7 @@ partial class MigrationStartupService : IStartupService
             {
                 return;
             }
-            targetDynamicSettings = targetDynamicSettings.Set(DefaultDisplayFromDateSetting.Key, (object)sourceDefaultDisplayFromDate.Value);
+            targetDynamicSettings = targetDynamicSettings.Set(DefaultDisplayFromDateSetting.Key, sourceDefaultDisplayFromDate.Value);
         }
     }
 

@@ -88,7 +88,7 @@ internal partial class MigrationStartupService : IStartupService
     private void LoadTagShortcuts(ref DynamicSettings settings, CancellationToken cancellationToken)
     {
         // The scope spans the read and the settings update, so its lifetime covers both steps.
-        using (IDisposable w = ScopeFactory.Begin("Shortcuts", null))
+        using (ScopeFactory.Begin("Shortcuts", null))
         {
             TagShortcut[] array = TagShortcutReader.Read(sourceDatabaseReader, cancellationToken);
             // An empty shortcut list leaves any existing "TagShortcuts" value untouched instead of
@@ -106,7 +106,7 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private void LoadPinnedTags(ref DynamicSettings settings, CancellationToken cancellationToken)
     {
-        using (IDisposable w = ScopeFactory.Begin("Pinned tags", null))
+        using (ScopeFactory.Begin("Pinned tags", null))
         {
             PinnedTag[] pinnedTags = PinnedTagReader.Read(sourceDatabaseReader, cancellationToken);
             // Only null skips the update here, so an empty array still writes "PinnedTags" and

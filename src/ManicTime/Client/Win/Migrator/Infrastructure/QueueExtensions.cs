@@ -28,9 +28,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
             for (int i = 0; i < count; i++)
             {
                 // stop enumeration if queue is empty
-                T newQueueItem;
-                bool dequeued = queue.TryDequeue(out newQueueItem);
-                if (dequeued)
+                if (queue.TryDequeue(out T newQueueItem))
                 {
                     yield return newQueueItem;
                 }

@@ -26,13 +26,13 @@ public partial class SourceDatabaseReader
             {
                 // The group id is an int formatted into the SQL, so the text can only hold digits
                 // and a sign. Rows with id 9 are always left out.
-                string sql = string.Format("SELECT id, guid, name, color, active_color, tag_group_id, markable, rules, keywords_immediately, rule_text, client_id, is_special FROM tag WHERE id <> 9 and tag_group_id in ({0})", (object) groupId);
-                foreach (object[] objArray in Connection.Query(connection, sql, new KeyValuePair<string, object>[0]))
+                string sql = string.Format("SELECT id, guid, name, color, active_color, tag_group_id, markable, rules, keywords_immediately, rule_text, client_id, is_special FROM tag WHERE id <> 9 and tag_group_id in ({0})", groupId);
+                foreach (object[] row in Connection.Query(connection, sql, new KeyValuePair<string, object>[0]))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     // Columns are read by position, so this index order must follow the SELECT
                     // list above.
-                    yield return new SourceFolder(Conversion.ToInt(objArray[0]), Conversion.ToString(objArray[1]), Conversion.ToInt(objArray[2]), Conversion.ToString(objArray[3]));
+                    yield return new SourceFolder(Conversion.ToInt(row[0]), Conversion.ToString(row[1]), Conversion.ToInt(row[2]), Conversion.ToString(row[3]));
                 }
             }
         }
@@ -50,12 +50,12 @@ public partial class SourceDatabaseReader
                 string[] parameterNames = folderNames.Select((name, index) => "@name" + index).ToArray();
                 KeyValuePair<string, object>[] parameters = folderNames.Select((name, index) => new KeyValuePair<string, object>(parameterNames[index], name)).ToArray();
                 string sql = string.Format("SELECT id, rules, keywords_immediately, name, color, client_id, is_special, active_color FROM tag WHERE name IN ({0})", string.Join(",", parameterNames));
-                foreach (object[] objArray in Connection.Query(connection, sql, parameters))
+                foreach (object[] row in Connection.Query(connection, sql, parameters))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     // This SELECT lists its columns in a different order from the other two
                     // queries, so the same indexes pick different columns here.
-                    yield return new SourceFolder(Conversion.ToInt(objArray[0]), Conversion.ToString(objArray[1]), Conversion.ToInt(objArray[2]), Conversion.ToString(objArray[3]));
+                    yield return new SourceFolder(Conversion.ToInt(row[0]), Conversion.ToString(row[1]), Conversion.ToInt(row[2]), Conversion.ToString(row[3]));
                 }
             }
         }
@@ -70,13 +70,13 @@ public partial class SourceDatabaseReader
             {
                 // Ids are joined straight into the SQL; as ints they carry only digits and signs.
                 // An empty array gives "in ()", which fails at the server.
-                string sql = "SELECT id, guid, name, color, active_color, markable, rules, keywords_immediately, rule_text, client_id, is_special FROM tag WHERE id <> 9 and id in (" + string.Join(",", (IEnumerable<int>) folderIds) + ")";
-                foreach (object[] objArray in Connection.Query(connection, sql, new KeyValuePair<string, object>[0]))
+                string sql = "SELECT id, guid, name, color, active_color, markable, rules, keywords_immediately, rule_text, client_id, is_special FROM tag WHERE id <> 9 and id in (" + string.Join(",", folderIds) + ")";
+                foreach (object[] row in Connection.Query(connection, sql, new KeyValuePair<string, object>[0]))
                 {
                     // Checked per row so a long read stops between rows; the using blocks then
                     // close the connection and scope.
                     cancellationToken.ThrowIfCancellationRequested();
-                    yield return new SourceFolder(Conversion.ToInt(objArray[0]), Conversion.ToString(objArray[1]), Conversion.ToInt(objArray[2]), Conversion.ToString(objArray[3]));
+                    yield return new SourceFolder(Conversion.ToInt(row[0]), Conversion.ToString(row[1]), Conversion.ToInt(row[2]), Conversion.ToString(row[3]));
                 }
             }
         }

@@ -30,8 +30,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 // GetTagSourceInstanceDocumentsFromTimesheets reads are excluded here.
                 foreach(var row in connection.ExecuteReader("SELECT JSON, DATA FROM TIMESHEETS WHERE LABEL IS NULL OR LABEL NOT LIKE '_document_%'"))
                 {
-                    var dto = JsonConvert.DeserializeObject<SourceTimeSheet>(row[0].AsString(), JsonSettings.Default);
-                    yield return dto;
+                    yield return JsonConvert.DeserializeObject<SourceTimeSheet>(row[0].AsString(), JsonSettings.Default);
                 }
             }
         }
@@ -47,9 +46,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 foreach(var row in connection.ExecuteReader("SELECT JSON FROM TAGSHORTCUTS"))
                 {
-                    var dto = JsonConvert.DeserializeObject<SourceTagShortcut>(row[0].AsString(), JsonSettings.Default);
-
-                    yield return dto;
+                    yield return JsonConvert.DeserializeObject<SourceTagShortcut>(row[0].AsString(), JsonSettings.Default);
                 }
             }
         }

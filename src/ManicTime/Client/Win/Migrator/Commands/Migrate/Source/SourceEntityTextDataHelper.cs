@@ -20,7 +20,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             }
 
             // A leading unit separator character is removed before the text is parsed as XML.
-            if ((int)textData[0] == 31) //Unit separator
+            if (textData[0] == 31) //Unit separator
             {
                 textData = textData.Substring( 1 );
             }
