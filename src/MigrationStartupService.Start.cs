@@ -22,7 +22,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		MigrationResult.Completed = true;
 		ConsoleEntry.Finish(true);
-		return default(StartupServiceStartResult);
+		return StartupServiceStartResult.Success;
 	}
 
 	/// <summary>

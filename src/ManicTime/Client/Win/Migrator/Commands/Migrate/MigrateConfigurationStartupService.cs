@@ -51,8 +51,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
             sourcePath = Path.Combine(appSettingsSnapshot.LegacyDataDirectory, databaseFileName);
             destPath = Path.Combine(appSettingsSnapshot.DataDirectory, GetTargetFileName(databaseFileName));
-            sourceCorePath = Path.Combine(appSettingsSnapshot.LegacyDataDirectory, "ManicTimeCore.db");
-            destCorePath = Path.Combine(appSettingsSnapshot.DataDirectory, GetTargetFileName("ManicTimeCore.db"));
+            sourceCorePath = Path.Combine(appSettingsSnapshot.LegacyDataDirectory, TempSqliteDatabasePath);
+            destCorePath = Path.Combine(appSettingsSnapshot.DataDirectory, GetTargetFileName(TempSqliteDatabasePath));
             sourcePassword = appSettingsSnapshot.Get("DatabasePasswordsSknsdkfnsdfsdf")?.ToString();
 
             if (!File.Exists(sourcePath))
