@@ -35,8 +35,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource
 
         public async Task<TagSourceInstanceDocument> SaveAsync(TagSourceInstanceDocument tagSourceInstance, CancellationToken cancellationToken)
         {
-            var document = await _documentDatabase.CreateAsync(tagSourceInstance, cancellationToken).ConfigureAwait(false);
-            return document;
+            return await _documentDatabase.CreateAsync(tagSourceInstance, cancellationToken).ConfigureAwait(false);
         }
 
         private readonly DocumentDatabase _documentDatabase;
